@@ -1,0 +1,25 @@
+using UnityEngine;
+using GoogleARCore;
+
+/// <summary>
+/// Logs the tracking status and problem every frame.
+/// </summary>
+public class VioDebug : MonoBehaviour
+{
+    // Start is called before the first frame update
+    void Start()
+    {
+        
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        SessionStatus status = Session.Status;
+        LostTrackingReason lostReason = Session.LostTrackingReason;
+        string status_s = Managers.trackingManager.vioController.getTrackingStatusString();        
+        string lostReason_s = Managers.trackingManager.vioController.getTrackingProblemString();
+
+        Debug.Log("Status = " + status_s + ", Problem = " + lostReason_s);
+    }
+}
