@@ -5,8 +5,6 @@ using System.Net.Sockets;
 using System.Linq;
 using GoogleARCore;
 using Ixvavo.Core.Helpers;
-using Ixvavo.Core.Remote.WebServices;
-using Ixvavo.Core.UserCommunication;
 
 
 /// <summary>

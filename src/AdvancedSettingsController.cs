@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.SpatialTracking;
 using Ixvavo.Core.Helpers;
 using System;
 using UnityEngine.EventSystems;
@@ -84,8 +83,7 @@ public class AdvancedSettingsController : MonoBehaviour
         switch (Managers.projectManager.BootStatus)
         {
             case ProjectManager.BOOT_STATUS.NO_NETWORK_CONNECTION:
-            case ProjectManager.BOOT_STATUS.BOOTED_SUCCESSFULLY:
-            case ProjectManager.BOOT_STATUS.BOOTED_WITH_ERRORS:
+            case ProjectManager.BOOT_STATUS.BOOT_COMPLETED:
                 advancedSettingsButton.gameObject.SetActive(true);
                 break;
             default:
@@ -243,9 +241,9 @@ public class AdvancedSettingsController : MonoBehaviour
         setActualValueOfSetting(ixvavoCloudIp, ixvavoSettings.ixvavoCloudIp);
         switch (Managers.projectManager.projectType)
         {
-            case ProjectManager.PROJECT_TYPES.DIVESAFE:
-            case ProjectManager.PROJECT_TYPES.MOLUX:
-            case ProjectManager.PROJECT_TYPES.IMARECULTURE:
+            case ProjectManager.PROJECT_TYPES.TELDERIA:
+            case ProjectManager.PROJECT_TYPES.CALSAZO:
+            case ProjectManager.PROJECT_TYPES.FENRODOR:
                 // Once hidden here the camera URL row is never shown again by this class.
                 setActive(externalCameraUrl, false);
                 break;

@@ -35,7 +35,7 @@ public class ColorThemeController: MonoBehaviour
         switch (Managers.projectManager.projectType)
         {
 
-            case ProjectManager.PROJECT_TYPES.MUSAS2:                
+            case ProjectManager.PROJECT_TYPES.JALVILIO:                
                 // Under MUSAS2 the object named SplashImage keeps its own colors.
                 return gameObject.name == "SplashImage";
             default:

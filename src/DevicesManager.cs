@@ -22,6 +22,7 @@ public partial class DevicesManager : MonoBehaviour, IGameManager
     bool startingComputerBoard = false;
 
     float compassOrientation;
+    Quaternion gyroOrientation;
     COMPUTER_BOARD_CONNECTION_STATUS computerBoardConnectionStatus;
 
     public Quaternion GyroOrientation

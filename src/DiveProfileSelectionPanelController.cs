@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using Image = UnityEngine.UI.Image;
 using Ixvavo.Core.Models;
 using System.Collections.Generic;
 using Ixvavo.Core.Helpers.Misc;

@@ -46,6 +46,7 @@ public partial class EnvironmentManager : MonoBehaviour, IGameManager
     private ENVIRONMENT_LOADING_STATUS environmentLoadingStatus;
 
     private float initialTopCameraSize;
+    private Vector3 initialTopCameraLocalPosition;
 
     DiverLineTrackingController diverLineTrackingController;
     private bool isDiverLineTrackingActive;

@@ -425,13 +425,13 @@ public class FiveButtonsUIController : MonoBehaviour
         // Editions not listed, and the first two listed, keep the default menus built above.
         switch (Managers.projectManager.projectType)
         {
-            case ProjectManager.PROJECT_TYPES.LAB4DIVE:
+            case ProjectManager.PROJECT_TYPES.GARBERO:
                 break;
 
-            case ProjectManager.PROJECT_TYPES.MOLUX:
+            case ProjectManager.PROJECT_TYPES.CALSAZO:
                 break;
 
-            case ProjectManager.PROJECT_TYPES.IMARECULTURE:
+            case ProjectManager.PROJECT_TYPES.FENRODOR:
                 menus[(int)MenuID.MAIN_MENU] = new ButtonAction[5]
                 {
                     ButtonAction.OPEN_VIEW_MENU,
@@ -461,7 +461,7 @@ public class FiveButtonsUIController : MonoBehaviour
 
                 break;
 
-            case ProjectManager.PROJECT_TYPES.BLUEMED:
+            case ProjectManager.PROJECT_TYPES.GARSATIA:
                 menus[(int)MenuID.MAIN_MENU] = new ButtonAction[5]
                 {
                     ButtonAction.OPEN_VIEW_MENU,
@@ -473,7 +473,7 @@ public class FiveButtonsUIController : MonoBehaviour
 
                 break;
 
-            case ProjectManager.PROJECT_TYPES.MUSAS2:
+            case ProjectManager.PROJECT_TYPES.JALVILIO:
                 menus[(int)MenuID.MAIN_MENU] = new ButtonAction[5]
                 {
                     ButtonAction.OPEN_VIEW_MENU,
@@ -494,7 +494,7 @@ public class FiveButtonsUIController : MonoBehaviour
 
                 break;
 
-            case ProjectManager.PROJECT_TYPES.DIVESAFE:
+            case ProjectManager.PROJECT_TYPES.TELDERIA:
                 // Both the second and fifth slots open the exit confirmation in this edition.
                 menus[(int)MenuID.MAIN_MENU] = new ButtonAction[5]
                 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Image = UnityEngine.UI.Image;
 using Ixvavo.Core.Models;
 using Ixvavo.Core.Helpers.Cache;
 using Ixvavo.Core.Helpers.Misc;

@@ -7,15 +7,8 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Ixvavo.Core.Models;
 using Ixvavo.Core.Helpers.Cache;
-using Ixvavo.Core.Models.ComputerBoard;
-using Ixvavo.Core.Models.GeneratedClasses;
-using Ixvavo.Core.Models.GeneratedClasses.projectPayload;
-using Ixvavo.Core.Models.Project;
-using Ixvavo.Core.Models.SRT;
-using Ixvavo.Core.Services;
-using Ixvavo.Core.Services.Mapbox;
+using static Ixvavo.Core.Models.ComputerBoard;
 using UnityEngine.UI;
-using CoordinateSharp;
 using Ixvavo.Core.Helpers.Misc;
 /// <summary>
 /// Places the dive plan's points of interest as pins and 3D models in the scene, saves new photos,

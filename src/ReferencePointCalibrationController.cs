@@ -4,7 +4,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Ixvavo.Core.Models;
-using Ixvavo.Core.Models.ComputerBoard;
+using static Ixvavo.Core.Models.ComputerBoard;
 using System.Linq;
 using Ixvavo.Core.Helpers.SRT;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using Ixvavo.Core.Models;
 using Ixvavo.Core.Helpers;
 using Ixvavo.Core.Helpers.Misc;
-using Ixvavo.Core.Preferences;
 using UnityEngine.Events;
 
 /// <summary>
@@ -281,8 +280,8 @@ public class TrackingManager : MonoBehaviour, IGameManager
 
             switch (computerBoardData.acousticSignalQuality)
             {
-                case ComputerBoard.ACOUSTIC_SIGNAL_QUALITY.UNKNOW:
-                case ComputerBoard.ACOUSTIC_SIGNAL_QUALITY.NO_SIGNAL:
+                case ComputerBoard.ACOUSTIC_SIGNAL_QUALITY.NA:
+                case ComputerBoard.ACOUSTIC_SIGNAL_QUALITY.NONE:
                     new_position = absoluteVioPosition;
                     break;
 

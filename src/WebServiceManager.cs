@@ -1,19 +1,16 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using HTTP;
 using Ixvavo.Core.Models;
 using Ixvavo.Core.Helpers;
 using Ixvavo.Core.Helpers.Cache;
 using Ixvavo.Core.Helpers.Misc;
-using Ixvavo.RestSharp.Request;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 
 using System.Linq;
-using Ixvavo.RestSharp;
 using Ixvavo.Core.Helpers.Network;
 
 
@@ -310,7 +307,7 @@ public class WebServiceManager : MonoBehaviour, IGameManager
      */
     public System.Collections.IEnumerator downloadDiveProfile(int idDiveProfile, int idPlace, string code_language, System.Action<string> onStart, 
         System.Action<string, Ixvavo.Core.Helpers.Misc.DebugLogHelper.LOG_TYPE> onDebugProgress, 
-        System.Action<DiveProfile> onDownloadDiveProfileSuccess, System.Action<string> onDownloadDiveProfileError, System.Action onUserStopRequest)
+        System.Action<DiveProfile> onDownloadDiveProfileSuccess, System.Action<string> onDownloadDiveProfileError, System.Action onUserStopRequest = null)
     {
         DiveProfile diveProfile = new DiveProfile();
 

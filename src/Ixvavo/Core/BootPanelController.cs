@@ -255,21 +255,21 @@ namespace Ixvavo.Core
 
                 switch (Managers.projectManager.projectType)
                 {
-                    case ProjectManager.PROJECT_TYPES.LAB4DIVE:
+                    case ProjectManager.PROJECT_TYPES.GARBERO:
                         imagePath = "ui/images/splashscreen_l4d";
                         break;
-                    case ProjectManager.PROJECT_TYPES.MOLUX:
+                    case ProjectManager.PROJECT_TYPES.CALSAZO:
                         break;
-                    case ProjectManager.PROJECT_TYPES.IMARECULTURE:
+                    case ProjectManager.PROJECT_TYPES.FENRODOR:
                         imagePath = "ui/images/splashscreen_imc";
                         break;
-                    case ProjectManager.PROJECT_TYPES.BLUEMED:
+                    case ProjectManager.PROJECT_TYPES.GARSATIA:
                         imagePath = "ui/images/splashscreen_bluemed";
                         break;
-                    case ProjectManager.PROJECT_TYPES.MUSAS2:
+                    case ProjectManager.PROJECT_TYPES.JALVILIO:
                         imagePath = "ui/images/splashscreen_musas2";
                         break;
-                    case ProjectManager.PROJECT_TYPES.DIVESAFE:
+                    case ProjectManager.PROJECT_TYPES.TELDERIA:
                         break;
                 }
 

@@ -15,6 +15,8 @@ namespace Ixvavo.Core.Controllers
             /// </summary>
             public ARTrackingState tracking_state;
             public ARTrackingStateReason tracking_state_reason;
+            public Vector3 position;
+            public Quaternion orientation;
 
             /// <summary>
             /// Before the first frame, it reports the origin, identity rotation and "not

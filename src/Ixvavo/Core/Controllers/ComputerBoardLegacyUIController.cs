@@ -51,29 +51,29 @@ namespace Ixvavo.Core.Controllers
         {
             switch (Managers.deviceManager.ComputerBoardConnectionStatus)
             {
-                case Ixvavo.Core.DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_OFF:
+                case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_OFF:
                     messageText.text            = "Ixvavo Board\nNot Connected.";
                     break;
-                case Ixvavo.Core.DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTING:
+                case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTING:
                     // Connecting swaps the data widget for the message text. Connected swaps them
                     // back.
                     messageText.gameObject.SetActive(true);
                     dataWidget.SetActive(false);
                     messageText.text            = "Ixvavo Board\nConnecting...";
                     break;
-                case Ixvavo.Core.DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTED:
+                case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTED:
                     messageText.gameObject.SetActive(false);
                     dataWidget.SetActive(true);
                     // The board reference is taken only when the status is CONNECTED.
                     computerBoard = Managers.deviceManager.computerBoard;
                     break;
-                case Ixvavo.Core.DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTION_FAILED:
+                case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTION_FAILED:
                     messageText.text            = "Ixvavo Board\nConnection failed!";
                     break;
-                case Ixvavo.Core.DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.SEAMODEM_GPS_FIXING:
+                case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.SEAMODEM_GPS_FIXING:
                     messageText.text            = "Ixvavo Board\nWaiting for GPS fixing...";
                     break;
-                case Ixvavo.Core.DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.SEAMODEM_GPS_FIXED:
+                case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.SEAMODEM_GPS_FIXED:
                     messageText.text            = "Ixvavo Board\nGPS fixed!";
                     break;
                 default:

@@ -3,6 +3,7 @@ using Ixvavo.Core.Models;
 
 using UnityEngine;
 using UnityEngine.UI;
+using Image = UnityEngine.UI.Image;
 
 namespace Ixvavo.Core.Controllers
 {

@@ -21,6 +21,7 @@ namespace Ixvavo.Core.Controllers
             public IxvavoBoard.IxvavoBoardDataTracking divyboard_data_tracking;
             public bool isNewIxvavoBoardPacket;
             public ARKitController.ArkitDataTracking arkit_data_tracking;
+            public Vector3 hybrid_strategy_1, hybrid_strategy_2;
 
             public HybridDataTracking()
             {
@@ -44,6 +45,9 @@ namespace Ixvavo.Core.Controllers
         public HYBRID_TRACKING_STATUS hybridStatus = HYBRID_TRACKING_STATUS.OFF;
 
         public static bool hybrid_trigger = false;
+        public static Vector3 hybrid_position_strategy1, hybrid_position_strategy2;
+        private Vector3 last_acoustic_position;
+        private Vector3 last_arkit_position;
         /// <summary>
         /// Shared between the worker thread and its readers, and guarded by mut.
         /// </summary>

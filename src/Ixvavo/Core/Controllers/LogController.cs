@@ -1,4 +1,5 @@
-using Ixvavo.Core.Models.ComputerBoard;
+using static Ixvavo.Core.Models.ComputerBoard;
+using Range = Ixvavo.Core.Models.ComputerBoard.Range;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -4,7 +4,6 @@ using System.Threading;
 using Ixvavo.Core.Controllers.Standard;
 using Ixvavo.Core.Enums;
 using Ixvavo.Core.Helpers.Misc;
-using Ixvavo.Non_Core.Exceptions;
 using UnityEngine;
 using static Ixvavo.Core.Models.IxvavoBoard;
 using static Ixvavo.Core.Models.ComputerBoardFactory;
@@ -18,6 +17,7 @@ namespace Ixvavo.Core.Models
         {
             public DateTime timestamp;
             public GPSCoordinate gpsCoordinate;
+            public Vector3 unityPosition;
             public Dictionary<string, Range> ranges;
             public float waterTemperature;
             public int batteryLevel;
@@ -113,6 +113,19 @@ namespace Ixvavo.Core.Models
 
         public COMPUTERBOARD_STATUS computerBoardstatus;
         protected ComputerBoardData computerBoardData;
+        /// <summary>
+        /// The boards write the diver position here; it is stored in computerBoardData.unityPosition.
+        /// </summary>
+        public Vector3 diverPosition
+        {
+            get { return computerBoardData.unityPosition; }
+            set
+            {
+                mutex.WaitOne();
+                computerBoardData.unityPosition = value;
+                mutex.ReleaseMutex();
+            }
+        }
         public ClockTimerController clockTimer;
         /// <summary>
         /// The mutex is static, so it is shared by every board instance and guards

@@ -4,13 +4,9 @@ using System.Net;
 using UnityEngine;
 using Ixvavo.Core.Helpers.Misc;
 using Ixvavo.Core.Helpers.Network;
-using Ixvavo.Non_Core.Exceptions;
 using System.Threading;
 using System.Text;
-using Ixvavo.Core.Helpers.Models;
 using Ixvavo.Core.Helpers.SRT;
-using Ixvavo.Core.Helpers.Messages;
-using Ixvavo.Core.Managers;
 
 namespace Ixvavo.Core.Models
 {
@@ -29,6 +25,7 @@ namespace Ixvavo.Core.Models
         public partial class IxvavoBoardDataTracking
         {
             public DateTime timestamp;
+            public Vector3 acoustic_position;
            
             public IxvavoBoardDataTracking()
             {

@@ -18,6 +18,8 @@ namespace Ixvavo.Core.Models
         public GPSCoordinate gps_world_reference_point;
         public int utm_zone_number;
         public string utm_zone_letter, emisphere;
+        public UnityEngine.Vector3 model_reference_point;
+        public UnityEngine.Vector3 axis_scale_factor = new UnityEngine.Vector3(1f, 1f, 1f);
 
         public Transformations()
         {

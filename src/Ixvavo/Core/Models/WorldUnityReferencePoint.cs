@@ -26,6 +26,11 @@ namespace Ixvavo.Core.Models
         public EMISPHERE world_utm_emisphere;
 
         /// <summary>
+        /// Stores the Unity point that matches world_reference_point.
+        /// </summary>
+        public Vector3 unity_reference_point;
+
+        /// <summary>
         ///  Default constructor for WorldUnityReferencePoint
         /// </summary>
         public WorldUnityReferencePoint()

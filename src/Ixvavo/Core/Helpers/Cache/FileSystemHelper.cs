@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ixvavo.Core.Helpers.Misc;
-using Ixvavo.Core.Managers;
 using UnityEngine;
 using System.IO;
 

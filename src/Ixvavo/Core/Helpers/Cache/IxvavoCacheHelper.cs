@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using UnityEngine;
 using System.Collections.Generic;
-using Ixvavo.AssetsDownloading.RequestService;
 using Ixvavo.Core.Helpers.Misc;
 using Ixvavo.Core.Models;
 using Newtonsoft.Json;

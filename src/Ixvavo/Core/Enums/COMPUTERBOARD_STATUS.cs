@@ -1,0 +1,8 @@
+namespace Ixvavo.Core.Enums
+{
+    public enum COMPUTERBOARD_STATUS
+    {
+        OFF,
+        ON
+    }
+}
