@@ -309,7 +309,8 @@ namespace UnityEngine
                     {
                         string s = t.text ?? "";
                         now[t] = s;
-                        if (shown.TryGetValue(t, out var old) ? old != s : s.Length > 0) w?.WriteLine(PathOf(g) + ": " + Flat(s));
+                        bool label = ButtonBar != null && g.transform.IsChildOf(ButtonBar);
+                        if (!label && (shown.TryGetValue(t, out var old) ? old != s : s.Length > 0)) w?.WriteLine(PathOf(g) + ": " + Flat(s));
                     }
             shown = now;
             if (ButtonBar != null)
