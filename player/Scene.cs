@@ -240,6 +240,22 @@ public static class Scene
         vio.backgroundImage = Img(vio.transform, "Background");
         vio.statustext = Txt(vio.transform, "VioStatusText");
 
+        // iOS tracking beside the rest (nothing else reads it): the ARKit rig, saved hidden until
+        // ARKitController shows it, with the session runner and the camera that follows the device
+        // pose; the ARKit status panel; the blend of the SEATRAC fixes with the ARKit pose.
+        var arkitRig = Go("ARKit", null, false);
+        var arkitCamera = Go("ARKitCamera", arkitRig.transform).AddComponent<Camera>();
+        SetPrivate(arkitCamera.gameObject.AddComponent<ARCameraTracker>(), "trackedCamera", arkitCamera);
+        var arkit = Go("ARKitTracking").AddComponent<ARKitController>();
+        arkit.ARKIT_parent = arkitRig;
+        arkit.ARKitCamera = arkitCamera.gameObject;
+        arkit.ARCameraManager = Go("ARCameraManager", arkitRig.transform);
+        arkit.ARCameraManager.AddComponent<UnityEngine.XR.iOS.UnityARCameraManager>();
+        arkit.panel_arkit_status_info = Img(canvas, "ARKitStatusPanel").gameObject;
+        Txt(arkit.panel_arkit_status_info.transform, "ARKitStatusText");
+        arkit.gameObject.AddComponent<HybridTrackingController>();
+        arkit.gameObject.AddComponent<LOGControllerIMC>();
+
         // Calibration: the panel is saved hidden (its first close must not restore scales).
         var calibration = Go("Calibration", canvas).AddComponent<ReferencePointCalibrationController>();
         var calibrationPanel = Go("CalibrationPanel", calibration.transform, false);

@@ -144,6 +144,7 @@ public class AdvancedSettingsController : MonoBehaviour
                 }
                 else if (Input.GetKeyDown(KeyCode.Tab))
                 {
+                    selectNextField();
                 }
             }
 
@@ -154,6 +155,9 @@ public class AdvancedSettingsController : MonoBehaviour
     {
         // Needs an object currently selected in the event system; with none selected this throws.
         Selectable nextSelectable = mEventSystem.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnRight();
+        // Rows hidden for the board type or the edition stay in the ring: skip their fields.
+        while (nextSelectable != null && !nextSelectable.gameObject.activeInHierarchy)
+            nextSelectable = nextSelectable.FindSelectableOnRight();
         if (nextSelectable != null)
         {
             InputField inputfield = nextSelectable.GetComponent<InputField>();

@@ -380,13 +380,15 @@ public partial class DevicesManager : MonoBehaviour, IGameManager
             if(!IsExtCameraRecording)
             {
                 // Interval shooting needs three calls in this order: shoot mode, interval "2",
-                // then start. isSwitching is cleared only in the last callback.
+                // then start. isSwitching is cleared in the last callback or where a step fails.
                 SonyXV1000APICall.setShootMode("intervalstill", (bool onResponseShootMode) =>
                 {
+                    isSwitching = onResponseShootMode;
                     if(onResponseShootMode)
                     {
                         SonyXV1000APICall.setIntervalTime("2", (bool onResponseIntervalTime) =>
                         {
+                            isSwitching = onResponseIntervalTime;
                             if(onResponseIntervalTime)
                             {
                                  SonyXV1000APICall.startIntervalStill((bool onResponse) =>

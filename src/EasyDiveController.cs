@@ -8,7 +8,7 @@ using UnityEngine.UI;
 [RequireComponent(typeof(FiveButtonsUIController))]
 public class EasyDiveController : MonoBehaviour
 {
-    private int keyPressedIndex;
+    private int keyPressedIndex = 5;
 
     private FiveButtonsUIController fiveButtonsUIController;
     /// <summary>
@@ -48,7 +48,7 @@ public class EasyDiveController : MonoBehaviour
             if (fiveButtonsUIController.buttons != null && keyPressedIndex < fiveButtonsUIController.buttons.Length)
                 fiveButtonsUIController.buttons[keyPressedIndex].onClick.Invoke();
 
-            // Index 5 is reset after every press, so an unmapped key falls through as 5 and
+            // Index 5 is set at start and after every press, so an unmapped key falls through as 5 and
             // invokes nothing when the array holds five buttons.
             keyPressedIndex = 5;
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using SimpleJSON;
 
 public class ItemDateList : MonoBehaviour
 {
@@ -10,6 +11,19 @@ public class ItemDateList : MonoBehaviour
     void Start()
     {
 
+    }
+
+    // Each opening of the panel asks the camera for its dates.
+    void OnEnable()
+    {
+        GetComponentInParent<SonyCameraAPICall>().getContentDateList(jsonResultList =>
+        {
+            JSONArray dates = JSON.Parse(jsonResultList).AsArray;
+            List<DateInfo> dateList = new List<DateInfo>();
+            for (int i = 0; i < dates.Count; i++)
+                dateList.Add(new DateInfo(dates[i]["date"], dates[i]["uri"]));
+            populateListDate(dateList);
+        });
     }
 
     /// <summary>

@@ -310,8 +310,25 @@ public class ProjectManager : MonoBehaviour, IGameManager
             // between cache and download.
             if (isConnected) boot();
             else BootStatus = BOOT_STATUS.NO_NETWORK_CONNECTION;
+            // boot has set the cache paths: the closed dive sessions go up beside the boot.
+            if (isConnected) uploadCompletedDiveSessions();
         }));
 
+    }
+
+    private void uploadCompletedDiveSessions()
+    {
+        List<DiveSession> diveSessions = new List<DiveSession>();
+        string basePath = IxvavoCacheHelper.absolute_pathfolder_dataCache_diveSessions;
+        foreach (string keystring in FileSystemHelper.getDirectoriesNameInFolder(basePath))
+        {
+            if (IxvavoCacheHelper.getTagValueInFile("[divesession_completed]", basePath + FileSystemHelper.getDirectorySeparator() + keystring, "dive_general_info", "txt") != "true") continue;
+            DiveSession diveSession = IxvavoCacheHelper.loadDiveSessionFromCache(keystring, null, null, null, null);
+            if (diveSession != null) diveSessions.Add(diveSession);
+        }
+        System.Action<string> log = (string message) => DebugLogHelper.printLog(this.name, message, DebugLogHelper.LOG_TYPE.INFO);
+        StartCoroutine(Managers.webServiceManager.uploadDiveSessions(diveSessions, log, log, log,
+            (string message) => DebugLogHelper.printLog(this.name, message, DebugLogHelper.LOG_TYPE.ERROR), null));
     }
     IEnumerator checkInternetConnection_old(System.Action<bool> action)
     {
@@ -564,7 +581,9 @@ public class ProjectManager : MonoBehaviour, IGameManager
 
         DebugLogHelper.printLog(this.name, "Dive Profile downloaded correctly!", DebugLogHelper.LOG_TYPE.INFO);
 
-        BootStatus = BOOT_STATUS.DIVE_PROFILE_DOWNLOADING_SUCCESS;
+        // A profile that cannot be read back from the cache (e.g. its transformations file did not
+        // download) fails as in loadDiveProfile.
+        BootStatus = selectedDiveProfile != null ? BOOT_STATUS.DIVE_PROFILE_DOWNLOADING_SUCCESS : BOOT_STATUS.DIVE_PROFILE_DOWNLOADING_FAILED;
     }
 
     public void onError_downloadDP(string message)

@@ -94,9 +94,7 @@ public class SonyCameraAPICall : MonoBehaviour
                 if (callback_response != null)
                     callback_response.Invoke(true);
 
-                // The stop reply is read the same way as the start reply, so its first result
-                // element is also handed to GetVideo.
-                webStream.GetVideo(JsonRPCUtility.replaceResult(jsonResult["result"][0].ToString()), true);
+                webStream.stopVideo();
             }
 
         }));
@@ -602,6 +600,7 @@ public class SonyCameraAPICall : MonoBehaviour
             // The day entries sit in the first element of result, as in the sample response below.
             JSONArray result = jsonResult["result"][0].AsArray;
             Debug.Log("Array di result"+ result.ToString());           
+            jsonResultList.Invoke(result.ToString());
         
         }));
 
@@ -639,6 +638,10 @@ public class SonyCameraAPICall : MonoBehaviour
         StartCoroutine(CameraHttpClient.cameraHttpPost(actionCamera_url, serviceav_name, reply, 1, jsonResult => {
             JSONArray result = jsonResult["result"][0].AsArray;
             Debug.Log("Array di result thumbNails" + reply.ToString());
+            List<Photothumbnails> itemList = new List<Photothumbnails>();
+            for (int i = 0; i < result.Count; i++)
+                itemList.Add(new Photothumbnails(result[i]["content"]["thumbnailUrl"], result[i]["content"]["original"][0]["url"], result[i]["contentKind"], result[i]["uri"]));
+            GetComponentInChildren<ItemGrid>().populateGridThumbnail(itemList);
         }));
        
 

@@ -270,7 +270,7 @@ public class WebServiceManager : MonoBehaviour, IGameManager
                                     if (onDebugProgress != null)
                                         onDebugProgress(_onProgressResponse, Ixvavo.Core.Helpers.Misc.DebugLogHelper.LOG_TYPE.INFO);
                                 }, (_onSuccessResponse) => {
-                                    if (IxvavoCacheHelper.saveThumbnailImageOfPlace(place.id, filename, fileext, _onSuccessResponse.EncodeToJPG()))
+                                    if (IxvavoCacheHelper.saveThumbnailImageOfUnderwaterSite(place.id, uwSite.id, filename, fileext, _onSuccessResponse.EncodeToJPG()))
                                     {
                                         if (onDebugProgress != null) onDebugProgress("Place Image SAVED!!!!", Ixvavo.Core.Helpers.Misc.DebugLogHelper.LOG_TYPE.INFO);
                                     }

@@ -21,6 +21,7 @@ namespace Hosts
         static List<double[]> beacons = new List<double[]> { new[] { 0.0, 0, 0 }, new[] { 50.0, 0, 0 }, new[] { 0.0, 50, 0 }, new[] { 50.0, 50, 0 } };
         static double[] pos, printed;
         static volatile bool started; // EVOLOGICS: between a start and a stop frame
+        static volatile bool quiet; // after a `quiet` line: no sends, no answers, no new connections, until `back`
         static readonly List<NetworkStream> clients = new List<NetworkStream>();
         static UdpClient udp;
         static IPEndPoint tablet;
@@ -53,7 +54,7 @@ namespace Hosts
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine(e.Message + "\nusage: board seatrac|seamodem|evologics|wsense [--tcp N] [--udp N] [--ref LAT,LON] [--track FILE] [--interval S] [--beacons N,E,D;...] [--max-range M]");
+                Console.Error.WriteLine(e.Message + "\nusage: board seatrac|seamodem|evologics|wsense [--tcp N] [--udp N] [--ref LAT,LON] [--track FILE] [--interval S] [--beacons N,E,D;...] [--max-range M]\nstdin: 'north east depth' lines; 'quiet' (stop answering), 'back'");
                 return 2;
             }
             var listener = new TcpListener(IPAddress.Loopback, tcpPort);
@@ -65,8 +66,14 @@ namespace Hosts
             }
             else if (type == "evologics") udp = new UdpClient(AddressFamily.InterNetwork);
             Console.WriteLine($"board {type}: tcp 127.0.0.1:{tcpPort}" + (type == "wsense" ? "" : $", udp {udpPort}") + $"; track ('north east depth' lines) from {track ?? "stdin"}");
-            Start(() => { while (true) { var c = listener.AcceptTcpClient(); c.NoDelay = true; Start(() => Serve(c)); } });
-            Start(() => { string l; while ((l = Console.ReadLine()) != null) if (SetPos(l)) wake.Set(); });
+            Start(() => { while (true) { try { var c = listener.AcceptTcpClient(); c.NoDelay = true; Start(() => Serve(c)); } catch (Exception) { Thread.Sleep(100); } } });
+            Start(() =>
+            {
+                for (string l; (l = Console.ReadLine()) != null;)
+                    if (l.Trim() == "quiet") { quiet = true; listener.Stop(); Console.WriteLine("quiet: no answers, no connections"); }
+                    else if (l.Trim() == "back") { listener.Start(); quiet = false; wake.Set(); Console.WriteLine("back"); }
+                    else if (SetPos(l)) wake.Set();
+            });
             string[] lines = track != null ? File.ReadAllLines(track) : null;
             int li = 0;
             bool woke = false, sent = false;
@@ -99,7 +106,7 @@ namespace Hosts
         static bool Send()
         {
             double[] p = pos;
-            if (p == null) return false;
+            if (p == null || quiet) return false;
             double n = p[0], e = p[1], d = p[2], wt = Math.Round(Math.Max(4, 20 - 0.1 * d), 1);
             var ranges = beacons.Select(b => Math.Sqrt(Math.Pow(n - b[0], 2) + Math.Pow(e - b[1], 2) + Math.Pow(d - b[2], 2))).Select(r => r > maxRange ? -1 : r).ToList();
             double lat = refLat + n / 6378137.0 * 180 / Math.PI, lon = refLon + e / (6378137.0 * Math.Cos(refLat * Math.PI / 180)) * 180 / Math.PI;
@@ -215,7 +222,7 @@ namespace Hosts
 
         static void Reply(NetworkStream s, string text)
         {
-            if (Write(s, text)) Console.WriteLine("tcp> " + text.Trim());
+            if (!quiet && Write(s, text)) Console.WriteLine("tcp> " + text.Trim());
         }
 
         static void UdpLoop()
@@ -230,7 +237,7 @@ namespace Hosts
                 bool fresh = !from.Equals(tablet);
                 tablet = from;
                 Console.WriteLine($"udp< {Encoding.ASCII.GetString(b).Trim()} from {from}" + (type == "seatrac" ? " -> pong" : ""));
-                if (type == "seatrac") udp.Send(pong, pong.Length, from);
+                if (type == "seatrac") { if (!quiet) udp.Send(pong, pong.Length, from); }
                 else if (fresh) wake.Set();
             }
         }

@@ -1,5 +1,6 @@
-// Stands in for the GoogleARCore plug-in: a plain device whose session tracks while an ARCoreSession component is enabled.
+// Stands in for the GoogleARCore plug-in: a plain device whose session initialises for a few frames once an ARCoreSession component is enabled, then tracks while it stays enabled.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace GoogleARCore
@@ -14,14 +15,18 @@ namespace GoogleARCore
         internal static bool started;
 
         public static SessionStatus Status =>
-            enabledSessions.Count > 0 ? SessionStatus.Tracking : started ? SessionStatus.NotTracking : SessionStatus.None;
+            enabledSessions.Any(s => s.frames >= ARCoreSession.InitFrames) ? SessionStatus.Tracking
+            : enabledSessions.Count > 0 ? SessionStatus.Initializing : started ? SessionStatus.NotTracking : SessionStatus.None;
 
         public static LostTrackingReason LostTrackingReason => LostTrackingReason.None;
     }
 
     public class ARCoreSession : MonoBehaviour
     {
-        void OnEnable() { Session.enabledSessions.Add(this); Session.started = true; }
+        internal const int InitFrames = 10;
+        internal int frames;
+        void OnEnable() { frames = 0; Session.enabledSessions.Add(this); Session.started = true; }
+        void Update() { frames++; }
         void OnDisable() { Session.enabledSessions.Remove(this); }
         void OnDestroy() { Session.enabledSessions.Remove(this); }
     }

@@ -1,5 +1,5 @@
 // Stands in for the Unity ARKit plug-in (its part of UnityEngine.XR.iOS): a plain device whose camera pose stays at the origin.
-// No ARKit session runs on this device, so ARFrameUpdatedEvent is never raised.
+// The session runs while a UnityARCameraManager is in the scene: ARFrameUpdatedEvent is raised each frame.
 
 namespace UnityEngine.XR.iOS
 {
@@ -20,9 +20,14 @@ namespace UnityEngine.XR.iOS
     public class UnityARSessionNativeInterface
     {
         public delegate void ARFrameUpdate(UnityARCamera camera);
-#pragma warning disable CS0067 // never raised: see the top of the file
         public static event ARFrameUpdate ARFrameUpdatedEvent;
-#pragma warning restore CS0067
+
+        // As in Unity, a destroyed subscriber's handler does nothing (there it throws a MissingReferenceException).
+        internal static void RaiseFrame(UnityARCamera camera)
+        {
+            foreach (ARFrameUpdate h in ARFrameUpdatedEvent?.GetInvocationList() ?? new System.Delegate[0])
+                if (!(h.Target is Object o) || o != null) h(camera);
+        }
 
         static readonly UnityARSessionNativeInterface instance = new UnityARSessionNativeInterface();
         public static UnityARSessionNativeInterface GetARSessionNativeInterface() => instance;
@@ -30,6 +35,12 @@ namespace UnityEngine.XR.iOS
         // ARKit's pose (right-handed); identity: the device where it started.
         public Matrix4x4 GetCameraPose() => Matrix4x4.identity;
         public Matrix4x4 GetCameraProjection() => Matrix4x4.Perspective(60f, 4f / 3f, 0.01f, 30f);
+    }
+
+    // The scene's session runner (the plug-in's camera manager): the session runs from its first frame and tracks.
+    public class UnityARCameraManager : MonoBehaviour
+    {
+        void Update() => UnityARSessionNativeInterface.RaiseFrame(new UnityARCamera { trackingState = ARTrackingState.ARTrackingStateNormal });
     }
 
     // Converts ARKit's right-handed matrices to Unity's left-handed space (z mirrored).

@@ -265,11 +265,15 @@ namespace UnityEngine
             }
         }
 
-        // A tap on the touchscreen: the nearest Button, InputField or Dropdown at PATH or above it.
+        // A tap on the touchscreen: the nearest Button, InputField or Dropdown at PATH or above it;
+        // PATH#N taps the N-th of the objects at PATH (items of a list, in screen order).
         static void Tap(string path)
         {
+            int hash = path.LastIndexOf('#'), skip = 0;
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out skip)) path = path.Substring(0, hash);
+            skip = Math.Max(skip - 1, 0);
             var parts = path.Trim('/').Split('/');
-            var go = Walk(true).FirstOrDefault(g => GameObject.PathMatches(g, parts, true)) ?? Walk(true).FirstOrDefault(g => GameObject.PathMatches(g, parts, false));
+            var go = Walk(true).Where(g => GameObject.PathMatches(g, parts, true)).Skip(skip).FirstOrDefault() ?? Walk(true).Where(g => GameObject.PathMatches(g, parts, false)).Skip(skip).FirstOrDefault();
             if (go == null) { Debug.LogWarning("tap: no active object at '" + path + "'"); return; }
             var es = EventSystem.current;
             for (var t = go.transform; t != null; t = t.parent)

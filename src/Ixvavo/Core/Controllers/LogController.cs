@@ -59,13 +59,13 @@ namespace Ixvavo.Core.Controllers
                 // The coroutine belongs to this MonoBehaviour, so disabling or destroying the
                 // object stops the logging loop.
                 StartCoroutine(csvLoggerCoroutine());                
+                StartCoroutine(jsonLoggerCoroutine());
                 bootCompletedJustNotified           = true;
             }
         }
 
         /// <summary>
-        /// Not started anywhere in this class. When it runs, it writes one JSON object per line
-        /// every 0.1 s to log.txt.
+        /// Started beside the CSV logger; it writes one JSON object per line every 0.1 s to log.txt.
         /// </summary>
         public IEnumerator jsonLoggerCoroutine()
         {
@@ -111,8 +111,8 @@ namespace Ixvavo.Core.Controllers
 
                 JObject cbUnityPos              = new JObject();
                 cbUnityPos.Add("x",                 cbd.unityPosition.x);
-                cbUnityPos.Add("y",                 cbd.unityPosition.z);
-                cbUnityPos.Add("z",                 cbd.unityPosition.x);
+                cbUnityPos.Add("y",                 cbd.unityPosition.y);
+                cbUnityPos.Add("z",                 cbd.unityPosition.z);
                 
                 cbJson.Add("unityPosition",         cbUnityPos);
                 

@@ -269,6 +269,7 @@ namespace Ixvavo.Core.Models
                     current_divyboard_data_tracking.acoustic_position = GeoConverterHelper.ned2unity(new Vector3(space_north, space_east, space_depth), Vector3.zero);
                     current_divyboard_data_tracking.acoustic_position += Managers.projectManager.AcousticReferencePoint;
                     diverPosition=current_divyboard_data_tracking.acoustic_position;
+                    computerBoardData.timestamp = current_divyboard_data_tracking.timestamp;
                     mutex.ReleaseMutex();
 
 

@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BootTests
+{
+    const string SiteMenu = "[buttons] Select | Scroll Up | Scroll Down | () | Quit", Waiting = "[buttons] () | () | () | () | Quit";
+    readonly int port = Sim.FreePort();
+
+    // A tablet pointed at the cloud, and the cloud serving a copy of its sample data (in the tablet's
+    // folder, so a test may change it) from the same port.
+    (Sim, Host, string) Tablet()
+    {
+        var sim = new Sim(s => s.ixvavoCloudIp = "127.0.0.1:" + port);
+        string src = Path.Combine(AppContext.BaseDirectory, "data"), data = Path.Combine(sim.Data, "cloud");
+        foreach (var f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(data, Path.GetRelativePath(src, f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        return (sim, new Host("cloud", "--port", port.ToString(), "--data", data, "--store", Path.Combine(data, "store")), data);
+    }
+
+    static string Since(Sim sim, int mark) => sim.Screen.Substring(mark);
+    static void See(Sim sim, int mark, string text) => Assert.True(sim.Until(() => Since(sim, mark).Contains(text)), sim.Screen);
+    static string LastButtons(Sim sim) => sim.Screen.Split('\n').Last(l => l.StartsWith("[buttons]")).TrimEnd('\r');
+    static string Cache(Sim sim, params string[] parts) => Path.Combine(new[] { sim.Data, "ixvavo", "data_cache" }.Concat(parts).ToArray());
+    static bool Booted(Sim sim, int mark) => sim.Until(() => Since(sim, mark).Contains("Loading Maps...OK!") && Managers.diveSessionManager.diveSession != null);
+
+    // Boots (on from Start, or again) to the site list, then selects the first site and its first plan.
+    static int PickFirstPlan(Sim sim, bool reload = false, Action beforeSelect = null)
+    {
+        int mark = sim.Screen.Length;
+        if (reload) EngineRuntime.LoadScene();
+        See(sim, mark, SiteMenu);
+        beforeSelect?.Invoke();
+        sim.Press("return");
+        sim.Press("return");
+        return mark;
+    }
+
+    [Fact]
+    public void OnlineBootListsSitesDownloadsThePlanPlacesMapsAndPinsAndCreatesTheSession()
+    {
+        var (sim, cloud, _) = Tablet();
+        using var s_ = sim; using var c_ = cloud;
+        sim.Start();
+        See(sim, 0, SiteMenu);
+        foreach (var t in new[] { "Cloud sync...", "Portofino, Italy, Punta del Faro", "Portofino, Italy, Christ of the Abyss", "Camogli, Italy, Punta Chiappa", "Text: Lighthouse wall, deep" })
+            Assert.Contains(t, sim.Screen);
+        int mark = sim.Screen.Length;
+        sim.Press("down");                                        // the second site: its own plans
+        See(sim, mark, "Text: Statue visit");
+        sim.Press("up");
+        sim.Press("return");                                      // Select the site, then Back
+        See(sim, mark, "[buttons] Select | Scroll Up | Scroll Down | Back | Quit");
+        mark = sim.Screen.Length;
+        sim.Press("left");
+        See(sim, mark, SiteMenu);
+        sim.Press("return");
+        sim.Press("return");
+        Assert.True(Booted(sim, mark), sim.Screen);
+        Assert.Contains("Downloading dive plan data...OK!", sim.Screen);
+
+        Assert.True(File.Exists(Cache(sim, "3DMaps", "8", "transformations", "transformations.json")));
+        Assert.True(File.Exists(Cache(sim, "places", "1", "underwater_sites", "10", "images", "site_10.jpg")));
+        Assert.False(File.Exists(Cache(sim, "places", "1", "images", "site_10.jpg")));
+        Assert.True(File.Exists(Cache(sim, "places", "1", "underwater_sites", "10", "dive_profiles", "100", "itinerary_pois", "1005", "sketch_note", "sketch_1.png")));
+
+        var basemaps = GameObject.Find("Basemaps").transform;
+        Assert.Equal(2, basemaps.childCount);
+        Assert.True(basemaps.Find("basemap_0").GetComponentsInChildren<MeshFilter>().Sum(m => m.sharedMesh.vertexCount) > 0);
+        Assert.Equal(44.3, Managers.environmentManager.worldUnityReferencePoint.world_reference_point.latitude, 6);
+        Assert.Equal(6, GameObject.Find("POIs/Generics").transform.childCount);
+        Assert.Equal(new Vector3(12, -12, 10), GameObject.Find("POIs/Generics/1002").transform.position);
+        foreach (var pin in new[] { "Photos/1003", "TextualNotes/41", "SketchNotes/51" })
+            Assert.NotNull(GameObject.Find("POIs/" + pin));
+
+        string info = File.ReadAllText(Path.Combine(Managers.diveSessionManager.diveSession.absolute_basepath, "dive_general_info.txt"));
+        Assert.Contains("[id_uwsite]:10\n[id_dive_profile]:100\n[project]:garbero", info);
+        Assert.True(sim.UntilScreen("Computer Board [SEATRAC]"), sim.Screen);
+    }
+
+    [Fact]
+    public void OfflineBootRetriesThenContinuesFromTheCacheWithOnlyCachedPlans()
+    {
+        var (sim, cloud, _) = Tablet();
+        using var s_ = sim; using var c_ = cloud;
+        sim.Start();
+        Assert.True(Booted(sim, PickFirstPlan(sim)), sim.Screen);
+        cloud.Dispose();
+
+        int mark = sim.Screen.Length;
+        EngineRuntime.LoadScene();
+        See(sim, mark, "[buttons] () | () | Retry | Continue | Quit");
+        mark = sim.Screen.Length;
+        sim.Press("down");                                        // Retry: checks again, still offline
+        See(sim, mark, "Cannot connect to Ixvavo Cloud...");
+        Assert.Contains("Checking connection to Ixvavo Cloud...", Since(sim, mark));
+        See(sim, mark, "[buttons] () | () | Retry | Continue | Quit");
+        mark = sim.Screen.Length;
+        sim.Press("left");                                        // Continue
+        See(sim, mark, "Camogli, Italy, Punta Chiappa");
+        See(sim, mark, "Text: Lighthouse reef tour");
+        See(sim, mark, SiteMenu);
+        Assert.DoesNotContain("Lighthouse wall, deep", Since(sim, mark));   // listed online, never downloaded
+        sim.Press("return");
+        sim.Press("return");
+        Assert.True(Booted(sim, mark), sim.Screen);
+        Assert.Equal(6, GameObject.Find("POIs/Generics").transform.childCount);
+        Assert.Equal(2, Directory.GetDirectories(Cache(sim, "dive_sessions")).Length);
+    }
+
+    [Fact]
+    public void ACachedPlanLoadsWithoutDownloadUntilItsLastUpdateChanges()
+    {
+        var (sim, cloud, data) = Tablet();
+        using var s_ = sim; using var c_ = cloud;
+        sim.Start();
+        int Downloads() => cloud.Output.Split("POST /divycloudws/public/api/diveprofile").Length - 1;
+        Assert.True(Booted(sim, PickFirstPlan(sim)), sim.Screen);
+        Assert.Equal(1, Downloads());
+
+        Assert.True(Booted(sim, PickFirstPlan(sim, true)), sim.Screen);   // same last_update: from the cache
+        Assert.Equal(1, Downloads());
+
+        string plan = Path.Combine(data, "dive_profiles", "100.json");
+        File.WriteAllText(plan, File.ReadAllText(plan).Replace("2024-05-10T12:00:00", "2024-06-01T08:00:00"));
+        Assert.True(Booted(sim, PickFirstPlan(sim, true)), sim.Screen);   // changed: downloaded again
+        Assert.True(sim.Until(() => Downloads() == 2), cloud.Output);
+        Assert.Contains("2024-06-01T08:00:00", File.ReadAllText(Path.Combine(sim.Data, "ixvavo", "json_cache", "json_dive_profiles", "100.json")));
+    }
+
+    [Fact]
+    public void AMissingFileOrAnErrorReplyEndsInTheFailureTextAndTheWaitingMenu()
+    {
+        var (sim, cloud, data) = Tablet();
+        using var s_ = sim; using var c_ = cloud;
+        sim.Start();
+        File.Delete(Path.Combine(data, "resources", "maps", "faro_bathymetry_transformations.json"));
+        int mark = PickFirstPlan(sim);
+        See(sim, mark, "Downloading dive plan data...error!!");
+        Assert.Equal(Waiting, LastButtons(sim));
+        Assert.DoesNotContain("Loading Maps", Since(sim, mark));
+
+        // The plan is listed, then the cloud answers 404 for it.
+        mark = PickFirstPlan(sim, true, () => File.Delete(Path.Combine(data, "dive_profiles", "100.json")));
+        See(sim, mark, "Downloading dive plan data...error!!");
+        Assert.Contains("404", Since(sim, mark));
+        Assert.Equal(Waiting, LastButtons(sim));
+        Assert.Null(Managers.diveSessionManager.diveSession);
+    }
+}

@@ -1,0 +1,139 @@
+// The external Sony camera through the scene: live view, interval recording, a camera that does not
+// answer, and the gallery, against the camera stand-in.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CameraTests
+{
+    const string Panel = "Canvas/Panels/ExternalCameraPanel", Gallery = Panel + "/Gallery";
+    const string Idle = "[buttons] Start Liveview | Start recording | () | () | Back";
+
+    static int Count(string text, string part) => text.Split(part).Length - 1;
+
+    static Image Img(string path) => GameObject.Find(path).GetComponent<Image>();
+
+    // A tablet whose cloud stand-in runs and whose camera is at cameraPort; booted with the board
+    // skipped, then Other, External Camera.
+    static Sim Open(int cameraPort, out Host cloud)
+    {
+        int cloudPort = Sim.FreePort();
+        var sim = new Sim(s => { s.ixvavoCloudIp = "127.0.0.1:" + cloudPort; s.externalCameraUrl = $"http://127.0.0.1:{cameraPort}/sony/"; });
+        cloud = new Host("cloud", "--port", cloudPort.ToString(), "--store", Path.Combine(sim.Data, "store"));
+        sim.Start();
+        foreach (var (key, next) in new[] {
+            ("", "[buttons] Select | Scroll Up | Scroll Down | () | Quit"), ("return", "[buttons] Select | Scroll Up | Scroll Down | Back | Quit"),
+            ("return", "[buttons] () | () | Skip | Retry | Quit"), ("down", "[buttons] () | () | () | Start | Quit"),
+            ("left", "[buttons] View Mode | Add POI | Other | () | Quit"), ("down", "[buttons] External Camera"), ("return", Idle) })
+        {
+            if (key != "") sim.Press(key);
+            Assert.True(sim.UntilScreen(next), sim.Screen);
+        }
+        return sim;
+    }
+
+    [Fact]
+    public void LiveViewShowsFramesInThePanelAndStopAndBackEndIt()
+    {
+        int port = Sim.FreePort();
+        using var camera = new Host("camera", "--port", port.ToString());
+        using var sim = Open(port, out var cloud);
+        using var _ = cloud;
+        var image = Img(Panel + "/LiveView");
+        sim.Press("return");
+        Assert.True(sim.UntilScreen("[buttons] Stop Liveview | Start recording"), sim.Screen);
+        Assert.True(sim.Until(() => image.sprite != null && image.sprite.texture.width >= 160), camera.Output);
+        var first = image.sprite;
+        Assert.True(sim.Until(() => image.sprite != first, 5), "frames stop after the first");
+
+        sim.Press("return");
+        Assert.True(sim.Until(() => Count(sim.Screen, Idle) == 2), sim.Screen);
+        Assert.True(sim.Until(() => camera.Output.Contains("live view ended"), 10), camera.Output);
+        var last = image.sprite;
+        sim.Until(() => false, 0.5);
+        Assert.Same(last, image.sprite);
+
+        // Back while the live view runs quits the panel and stops the stream.
+        sim.Press("return");
+        Assert.True(sim.Until(() => Count(sim.Screen, "[buttons] Stop Liveview") == 2), sim.Screen);
+        sim.Press("right");
+        Assert.True(sim.Until(() => Count(sim.Screen, "[buttons] External Camera") == 2), sim.Screen);
+        Assert.Null(GameObject.Find(Panel));
+        Assert.True(sim.Until(() => Count(camera.Output, "live view ended") == 2, 10), camera.Output);
+        Assert.Equal(2, Count(camera.Output, "camera.stopLiveview"));
+    }
+
+    [Fact]
+    public void RecordingSetsIntervalStillModeAndTwoSecondsThenStartsAndStops()
+    {
+        int port = Sim.FreePort();
+        using var camera = new Host("camera", "--port", port.ToString());
+        using var sim = Open(port, out var cloud);
+        using var _ = cloud;
+        sim.Press("up");
+        Assert.True(sim.UntilScreen("[buttons] Start Liveview | Stop recording"), sim.Screen);
+        string log = camera.Output;
+        int mode = log.IndexOf("camera.setShootMode [\"intervalstill\"] -> {\"id\":1,\"result\":[0]}");
+        int interval = log.IndexOf("camera.setIntervalTime [{\"intervalTimeSec\":\"2\"}] -> {\"id\":1,\"result\":[]}");
+        int start = log.IndexOf("camera.startIntervalStillRec [] -> {\"id\":1,\"result\":[0]}");
+        Assert.True(mode >= 0 && mode < interval && interval < start, log);
+        Assert.True(sim.Until(() => Count(camera.Output, "interval still DSC") >= 2, 10), camera.Output);
+
+        sim.Press("up");
+        Assert.True(sim.Until(() => Count(sim.Screen, Idle) == 2), sim.Screen);
+        Assert.Contains("camera.stopIntervalStillRec [] -> {\"id\":1,\"result\":[0]}", camera.Output);
+    }
+
+    [Fact]
+    public void ACameraThatDoesNotAnswerLeavesTheButtonsUsable()
+    {
+        int port = Sim.FreePort();
+        using var sim = Open(port, out var cloud);
+        using var _ = cloud;
+        sim.Press("return");
+        sim.Press("up");
+        sim.Until(() => false, 1.5);
+        Assert.DoesNotContain("[buttons] Stop", sim.Screen);
+
+        using var camera = new Host("camera", "--port", port.ToString());
+        sim.Press("up");
+        Assert.True(sim.UntilScreen("[buttons] Start Liveview | Stop recording"), sim.Screen + camera.Output);
+        sim.Press("return");
+        Assert.True(sim.UntilScreen("[buttons] Stop Liveview | Stop recording"), sim.Screen + camera.Output);
+    }
+
+    [Fact]
+    public void GalleryListsDatesThenADaysThumbnailsAndOpensAStillAndAMovie()
+    {
+        int port = Sim.FreePort();
+        using var camera = new Host("camera", "--port", port.ToString(), "--seed");
+        using var sim = Open(port, out var cloud);
+        using var _ = cloud;
+        string day = DateTime.Now.Date.AddDays(-1).ToString("yyyy-MM-dd");
+        Assert.True(sim.UntilScreen(Gallery + "/Dates/Date(Clone): " + day), sim.Screen);
+
+        sim.Press("tap " + Gallery + "/Dates/Date(Clone)");
+        Assert.True(sim.UntilScreen(Gallery + "/Thumbnails/Thumbnail(Clone)/Type: Movie"), sim.Screen);
+        Assert.Equal(2, Count(sim.Screen, "Thumbnail(Clone)/Type: Photo"));
+        var thumbs = GameObject.Find(Gallery + "/Thumbnails").GetComponentsInChildren<Image>().Where(i => i.name == "Thumbnail(Clone)").ToArray();
+        Assert.Equal(3, thumbs.Length);
+        Assert.True(sim.Until(() => thumbs.All(t => t.sprite != null && t.sprite.texture.width == 160)), camera.Output);
+
+        var view = GameObject.Find(Gallery + "/ContentView").GetComponent<ContentView>().surfaceView;
+        sim.Press("tap " + Gallery + "/Thumbnails/Thumbnail(Clone)");
+        Assert.True(sim.Until(() => view.sprite != null && view.sprite.texture.width == 640 && view.sprite.texture.height == 480), camera.Output);
+        Assert.Contains("GET /contents/DSC00001.JPG", camera.Output);
+        sim.Press("tap " + Gallery + "/ContentView/ViewPanel/Close");
+        Assert.Null(GameObject.Find(Gallery + "/ContentView/ViewPanel"));
+
+        sim.Press("tap " + Gallery + "/Thumbnails/Thumbnail(Clone)#3");
+        Assert.True(sim.Until(() => camera.Output.Contains("playback of MAH00003.MP4 started")), camera.Output);
+        Assert.True(sim.Until(() => view.sprite != null && view.sprite.texture.width < 640), camera.Output);
+        sim.Press("tap " + Gallery + "/ContentView/ViewPanel/Close");
+        Assert.True(sim.Until(() => camera.Output.Contains("serviceAv.stopStreaming")), camera.Output);
+        Assert.Null(GameObject.Find(Gallery + "/ContentView/ViewPanel"));
+    }
+}
