@@ -8,43 +8,27 @@ using BoardType = Ixvavo.Core.Helpers.IxvavoSettings.COMPUTER_BOARD_TYPE;
 
 public sealed class BoardTests : IDisposable
 {
-    readonly int tcp = Sim.FreePort(), udp = Sim.FreePort();
     Sim sim;
-    Host cloud, board;
 
-    public void Dispose()
+    public void Dispose() => sim?.Dispose();
+
+    /// <summary>The cloud, the board type (and its board stand-in if board), and the boot up to the board connection (first site, first plan).</summary>
+    void Boot(BoardType type, bool board = true)
     {
-        sim?.Dispose();
-        board?.Dispose();
-        cloud?.Dispose();
+        sim = new Sim(s => s.computerBoardType = type).WithCloud();
+        if (board) sim.WithBoard();
+        sim.Boot().Press("return");
+        Assert.True(sim.UntilScreen($"Computer Board [{type}] [127.0.0.1:{sim.Settings.computerBoardTcpPort}]", 40), sim.Screen);
     }
-
-    /// <summary>The cloud on a free port, the board settings, and the boot up to the board connection (first site, first plan).</summary>
-    void Boot(BoardType type)
-    {
-        int cloudPort = Sim.FreePort();
-        sim = new Sim(s => { s.ixvavoCloudIp = "127.0.0.1:" + cloudPort; s.computerBoardType = type; s.computerBoardTcpPort = tcp; s.computerBoardUdpPort = udp; });
-        cloud = new Host("cloud", "--port", cloudPort.ToString(), "--store", Path.Combine(sim.Data, "store"));
-        sim.Start();
-        Assert.True(sim.UntilScreen("[buttons] Select | Scroll Up | Scroll Down | () | Quit"), sim.Screen);
-        sim.Press("return");
-        Assert.True(sim.UntilScreen("[buttons] Select | Scroll Up | Scroll Down | Back | Quit"), sim.Screen);
-        sim.Press("return");
-        Assert.True(sim.UntilScreen($"Computer Board [{type}] [127.0.0.1:{tcp}]", 40), sim.Screen);
-    }
-
-    void Board(BoardType type) => board = new Host("board", type.ToString().ToLowerInvariant(), "--tcp", tcp.ToString(), "--udp", udp.ToString());
 
     static Vector3 Diver => Managers.environmentManager.diver.transform.position;
-
-    static bool Near(Vector3 a, Vector3 b) => (a - b).magnitude < 0.1f;
 
     void StartNavigation()
     {
         Assert.True(sim.UntilScreen("Press the start button to begin the navigation."), sim.Screen);
         Assert.True(sim.UntilScreen("[buttons] () | () | () | Start | Quit"), sim.Screen);
         sim.Press("left");
-        Assert.True(sim.UntilScreen("[buttons] View Mode | Add POI | Other | () | Quit"), sim.Screen);
+        Assert.True(sim.UntilScreen(Sim.Menu), sim.Screen);
     }
 
     [Theory]
@@ -54,7 +38,6 @@ public sealed class BoardTests : IDisposable
     [InlineData(BoardType.WSENSE)]
     public void TypedTrackMovesTheDiverRouteAndNearestPoiAndFarPositionsRaiseTheAlert(BoardType type)
     {
-        Board(type);
         Boot(type);
         Assert.True(sim.UntilScreen("Connected! |  | Press the start button"), sim.Screen);
         StartNavigation();
@@ -65,31 +48,31 @@ public sealed class BoardTests : IDisposable
         sim.Press("right");
 
         // north 12.5, east -3.2, depth 8: unity x = east, y = -depth, z = north (the site's acoustic reference point is 0).
-        board.Send("12.5 -3.2 8");
-        Assert.True(sim.Until(() => Near(Diver, new Vector3(-3.2f, -8, 12.5f))), Diver + "\n" + sim.Screen);
+        sim.Board.Send("12.5 -3.2 8");
+        Assert.True(sim.Until(() => Sim.Near(Diver, new Vector3(-3.2f, -8, 12.5f))), Diver + "\n" + sim.Screen);
         Assert.True(sim.UntilScreen("Widget(Clone)/Value: 8 mt"), sim.Screen);
         Assert.True(sim.UntilScreen("D=8.00"), sim.Screen);
         var route = GameObject.Find("RouteLine").GetComponent<LineRenderer>();
-        Assert.True(sim.Until(() => Enumerable.Range(0, route.positionCount).Any(i => Near(route.GetPosition(i), Diver))), sim.Screen);
+        Assert.True(sim.Until(() => Enumerable.Range(0, route.positionCount).Any(i => Sim.Near(route.GetPosition(i), Diver))), sim.Screen);
         Assert.Null(Managers.poiManager.ActualCloserPoi);
 
         // POI 1001 (the mooring buoy) lies at (0, -6, 0).
-        board.Send("0 0 6");
+        sim.Board.Send("0 0 6");
         Assert.True(sim.Until(() => Managers.poiManager.ActualCloserPoi?.id == 1001), sim.Screen);
 
         // More than 1000 m from the site: the alert, and the diver stays where it was.
-        board.Send("2000 0 5");
+        sim.Board.Send("2000 0 5");
         Assert.True(sim.UntilScreen("AlertPanel/AlertText: Position data too far from the current Underwater Site"), sim.Screen);
-        Assert.True(Near(Diver, new Vector3(0, -6, 0)), Diver.ToString());
+        Assert.True(Sim.Near(Diver, new Vector3(0, -6, 0)), Diver.ToString());
         var alert = GameObject.Find("Canvas/AlertPanel/AlertText");
-        board.Send("1 1 6");
-        Assert.True(sim.Until(() => !alert.activeInHierarchy && Near(Diver, new Vector3(1, -6, 1))), sim.Screen);
+        sim.Board.Send("1 1 6");
+        Assert.True(sim.Until(() => !alert.activeInHierarchy && Sim.Near(Diver, new Vector3(1, -6, 1))), sim.Screen);
     }
 
     [Fact]
     public void FailedConnectionOffersSkipRetryQuitAndSkipGoesOnWithoutBoard()
     {
-        Boot(BoardType.SEATRAC);
+        Boot(BoardType.SEATRAC, false);
         Assert.True(sim.UntilScreen("Connection failed!"), sim.Screen);
         Assert.True(sim.UntilScreen("[buttons] () | () | Skip | Retry | Quit"), sim.Screen);
         sim.Press("left"); // Retry, still no board
@@ -102,13 +85,13 @@ public sealed class BoardTests : IDisposable
     [Fact]
     public void RetryConnectsOnceTheBoardRunsAndTheLogHoldsItsValues()
     {
-        Boot(BoardType.SEAMODEM);
+        Boot(BoardType.SEAMODEM, false);
         Assert.True(sim.UntilScreen("[buttons] () | () | Skip | Retry | Quit"), sim.Screen);
-        Board(BoardType.SEAMODEM);
+        sim.WithBoard();
         sim.Press("left"); // Retry
         StartNavigation();
-        board.Send("12.5 -3.2 8");
-        Assert.True(sim.Until(() => Near(Diver, new Vector3(-3.2f, -8, 12.5f))), sim.Screen);
+        sim.Board.Send("12.5 -3.2 8");
+        Assert.True(sim.Until(() => Sim.Near(Diver, new Vector3(-3.2f, -8, 12.5f))), sim.Screen);
 
         string log = Path.Combine(Managers.diveSessionManager.diveSession.absolute_basepath, "log");
         string[] csv = null;
@@ -132,18 +115,17 @@ public sealed class BoardTests : IDisposable
     [Fact]
     public void KeepAliveTurnsWsenseOnAgainOnceTheQuietBoardIsBack()
     {
-        Board(BoardType.WSENSE);
         Boot(BoardType.WSENSE);
         StartNavigation();
-        board.Send("0 0 6");
-        Assert.True(sim.Until(() => Near(Diver, new Vector3(0, -6, 0))), sim.Screen);
+        sim.Board.Send("0 0 6");
+        Assert.True(sim.Until(() => Sim.Near(Diver, new Vector3(0, -6, 0))), sim.Screen);
         var wsense = Managers.deviceManager.computerBoard;
 
-        board.Send("quiet");
+        sim.Board.Send("quiet");
         Assert.True(sim.Until(() => wsense.computerBoardstatus == Ixvavo.Core.Enums.COMPUTERBOARD_STATUS.OFF, 15), sim.Screen);
-        Assert.True(sim.Until(() => Near(Diver, Vector3.zero)), Diver.ToString());
-        board.Send("back");
+        Assert.True(sim.Until(() => Sim.Near(Diver, Vector3.zero)), Diver.ToString());
+        sim.Board.Send("back");
         Assert.True(sim.Until(() => wsense.computerBoardstatus == Ixvavo.Core.Enums.COMPUTERBOARD_STATUS.ON, 15), sim.Screen);
-        Assert.True(sim.Until(() => Near(Diver, new Vector3(0, -6, 0))), Diver + "\n" + board.Output);
+        Assert.True(sim.Until(() => Sim.Near(Diver, new Vector3(0, -6, 0))), Diver + "\n" + sim.Board.Output);
     }
 }

@@ -6,27 +6,26 @@ using Xunit;
 
 public class BootTests
 {
-    const string SiteMenu = "[buttons] Select | Scroll Up | Scroll Down | () | Quit", Waiting = "[buttons] () | () | () | () | Quit";
-    readonly int port = Sim.FreePort();
+    const string Waiting = "[buttons] () | () | () | () | Quit";
 
-    // A tablet pointed at the cloud, and the cloud serving a copy of its sample data (in the tablet's
-    // folder, so a test may change it) from the same port.
-    (Sim, Host, string) Tablet()
+    // A tablet, and the cloud on its port serving a copy of its sample data (in the tablet's folder, so a test may change it).
+    static Sim Tablet(out string data)
     {
-        var sim = new Sim(s => s.ixvavoCloudIp = "127.0.0.1:" + port);
-        string src = Path.Combine(AppContext.BaseDirectory, "data"), data = Path.Combine(sim.Data, "cloud");
+        var sim = new Sim();
+        string src = Path.Combine(AppContext.BaseDirectory, "data");
+        data = Path.Combine(sim.Data, "cloud");
         foreach (var f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
         {
             string to = Path.Combine(data, Path.GetRelativePath(src, f));
             Directory.CreateDirectory(Path.GetDirectoryName(to));
             File.Copy(f, to);
         }
-        return (sim, new Host("cloud", "--port", port.ToString(), "--data", data, "--store", Path.Combine(data, "store")), data);
+        sim.Cloud = new Host("cloud", "--port", sim.CloudPort.ToString(), "--data", data, "--store", Path.Combine(data, "store"));
+        return sim;
     }
 
     static string Since(Sim sim, int mark) => sim.Screen.Substring(mark);
     static void See(Sim sim, int mark, string text) => Assert.True(sim.Until(() => Since(sim, mark).Contains(text)), sim.Screen);
-    static string LastButtons(Sim sim) => sim.Screen.Split('\n').Last(l => l.StartsWith("[buttons]")).TrimEnd('\r');
     static string Cache(Sim sim, params string[] parts) => Path.Combine(new[] { sim.Data, "ixvavo", "data_cache" }.Concat(parts).ToArray());
     static bool Booted(Sim sim, int mark) => sim.Until(() => Since(sim, mark).Contains("Loading Maps...OK!") && Managers.diveSessionManager.diveSession != null);
 
@@ -35,7 +34,7 @@ public class BootTests
     {
         int mark = sim.Screen.Length;
         if (reload) EngineRuntime.LoadScene();
-        See(sim, mark, SiteMenu);
+        See(sim, mark, Sim.Sites);
         beforeSelect?.Invoke();
         sim.Press("return");
         sim.Press("return");
@@ -45,10 +44,9 @@ public class BootTests
     [Fact]
     public void OnlineBootListsSitesDownloadsThePlanPlacesMapsAndPinsAndCreatesTheSession()
     {
-        var (sim, cloud, _) = Tablet();
-        using var s_ = sim; using var c_ = cloud;
+        using var sim = Tablet(out _);
         sim.Start();
-        See(sim, 0, SiteMenu);
+        See(sim, 0, Sim.Sites);
         foreach (var t in new[] { "Cloud sync...", "Portofino, Italy, Punta del Faro", "Portofino, Italy, Christ of the Abyss", "Camogli, Italy, Punta Chiappa", "Text: Lighthouse wall, deep" })
             Assert.Contains(t, sim.Screen);
         int mark = sim.Screen.Length;
@@ -56,10 +54,10 @@ public class BootTests
         See(sim, mark, "Text: Statue visit");
         sim.Press("up");
         sim.Press("return");                                      // Select the site, then Back
-        See(sim, mark, "[buttons] Select | Scroll Up | Scroll Down | Back | Quit");
+        See(sim, mark, Sim.Plans);
         mark = sim.Screen.Length;
         sim.Press("left");
-        See(sim, mark, SiteMenu);
+        See(sim, mark, Sim.Sites);
         sim.Press("return");
         sim.Press("return");
         Assert.True(Booted(sim, mark), sim.Screen);
@@ -87,25 +85,24 @@ public class BootTests
     [Fact]
     public void OfflineBootRetriesThenContinuesFromTheCacheWithOnlyCachedPlans()
     {
-        var (sim, cloud, _) = Tablet();
-        using var s_ = sim; using var c_ = cloud;
+        using var sim = Tablet(out _);
         sim.Start();
         Assert.True(Booted(sim, PickFirstPlan(sim)), sim.Screen);
-        cloud.Dispose();
+        sim.Cloud.Dispose();
 
         int mark = sim.Screen.Length;
         EngineRuntime.LoadScene();
-        See(sim, mark, "[buttons] () | () | Retry | Continue | Quit");
+        See(sim, mark, Sim.Offline);
         mark = sim.Screen.Length;
         sim.Press("down");                                        // Retry: checks again, still offline
         See(sim, mark, "Cannot connect to Ixvavo Cloud...");
         Assert.Contains("Checking connection to Ixvavo Cloud...", Since(sim, mark));
-        See(sim, mark, "[buttons] () | () | Retry | Continue | Quit");
+        See(sim, mark, Sim.Offline);
         mark = sim.Screen.Length;
         sim.Press("left");                                        // Continue
         See(sim, mark, "Camogli, Italy, Punta Chiappa");
         See(sim, mark, "Text: Lighthouse reef tour");
-        See(sim, mark, SiteMenu);
+        See(sim, mark, Sim.Sites);
         Assert.DoesNotContain("Lighthouse wall, deep", Since(sim, mark));   // listed online, never downloaded
         sim.Press("return");
         sim.Press("return");
@@ -117,10 +114,9 @@ public class BootTests
     [Fact]
     public void ACachedPlanLoadsWithoutDownloadUntilItsLastUpdateChanges()
     {
-        var (sim, cloud, data) = Tablet();
-        using var s_ = sim; using var c_ = cloud;
+        using var sim = Tablet(out var data);
         sim.Start();
-        int Downloads() => cloud.Output.Split("POST /divycloudws/public/api/diveprofile").Length - 1;
+        int Downloads() => sim.Cloud.Output.Split("POST /divycloudws/public/api/diveprofile").Length - 1;
         Assert.True(Booted(sim, PickFirstPlan(sim)), sim.Screen);
         Assert.Equal(1, Downloads());
 
@@ -130,27 +126,26 @@ public class BootTests
         string plan = Path.Combine(data, "dive_profiles", "100.json");
         File.WriteAllText(plan, File.ReadAllText(plan).Replace("2024-05-10T12:00:00", "2024-06-01T08:00:00"));
         Assert.True(Booted(sim, PickFirstPlan(sim, true)), sim.Screen);   // changed: downloaded again
-        Assert.True(sim.Until(() => Downloads() == 2), cloud.Output);
+        Assert.True(sim.Until(() => Downloads() == 2), sim.Cloud.Output);
         Assert.Contains("2024-06-01T08:00:00", File.ReadAllText(Path.Combine(sim.Data, "ixvavo", "json_cache", "json_dive_profiles", "100.json")));
     }
 
     [Fact]
     public void AMissingFileOrAnErrorReplyEndsInTheFailureTextAndTheWaitingMenu()
     {
-        var (sim, cloud, data) = Tablet();
-        using var s_ = sim; using var c_ = cloud;
+        using var sim = Tablet(out var data);
         sim.Start();
         File.Delete(Path.Combine(data, "resources", "maps", "faro_bathymetry_transformations.json"));
         int mark = PickFirstPlan(sim);
         See(sim, mark, "Downloading dive plan data...error!!");
-        Assert.Equal(Waiting, LastButtons(sim));
+        Assert.Equal(Waiting, sim.Buttons);
         Assert.DoesNotContain("Loading Maps", Since(sim, mark));
 
         // The plan is listed, then the cloud answers 404 for it.
         mark = PickFirstPlan(sim, true, () => File.Delete(Path.Combine(data, "dive_profiles", "100.json")));
         See(sim, mark, "Downloading dive plan data...error!!");
         Assert.Contains("404", Since(sim, mark));
-        Assert.Equal(Waiting, LastButtons(sim));
+        Assert.Equal(Waiting, sim.Buttons);
         Assert.Null(Managers.diveSessionManager.diveSession);
     }
 }

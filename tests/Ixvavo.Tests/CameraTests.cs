@@ -1,7 +1,6 @@
 // The external Sony camera through the scene: live view, interval recording, a camera that does not
 // answer, and the gallery, against the camera stand-in.
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,20 +17,14 @@ public class CameraTests
 
     // A tablet whose cloud stand-in runs and whose camera is at cameraPort; booted with the board
     // skipped, then Other, External Camera.
-    static Sim Open(int cameraPort, out Host cloud)
+    static Sim Open(int cameraPort)
     {
-        int cloudPort = Sim.FreePort();
-        var sim = new Sim(s => { s.ixvavoCloudIp = "127.0.0.1:" + cloudPort; s.externalCameraUrl = $"http://127.0.0.1:{cameraPort}/sony/"; });
-        cloud = new Host("cloud", "--port", cloudPort.ToString(), "--store", Path.Combine(sim.Data, "store"));
-        sim.Start();
-        foreach (var (key, next) in new[] {
-            ("", "[buttons] Select | Scroll Up | Scroll Down | () | Quit"), ("return", "[buttons] Select | Scroll Up | Scroll Down | Back | Quit"),
-            ("return", "[buttons] () | () | Skip | Retry | Quit"), ("down", "[buttons] () | () | () | Start | Quit"),
-            ("left", "[buttons] View Mode | Add POI | Other | () | Quit"), ("down", "[buttons] External Camera"), ("return", Idle) })
-        {
-            if (key != "") sim.Press(key);
-            Assert.True(sim.UntilScreen(next), sim.Screen);
-        }
+        var sim = new Sim(s => s.externalCameraUrl = $"http://127.0.0.1:{cameraPort}/sony/").WithCloud().Boot();
+        sim.Keys("return", "[buttons] () | () | Skip | Retry | Quit");
+        sim.Keys("down", "[buttons] () | () | () | Start | Quit");
+        sim.Keys("left", Sim.Menu);
+        sim.Keys("down", "[buttons] External Camera");
+        sim.Keys("return", Idle);
         return sim;
     }
 
@@ -40,8 +33,7 @@ public class CameraTests
     {
         int port = Sim.FreePort();
         using var camera = new Host("camera", "--port", port.ToString());
-        using var sim = Open(port, out var cloud);
-        using var _ = cloud;
+        using var sim = Open(port);
         var image = Img(Panel + "/LiveView");
         sim.Press("return");
         Assert.True(sim.UntilScreen("[buttons] Stop Liveview | Start recording"), sim.Screen);
@@ -71,8 +63,7 @@ public class CameraTests
     {
         int port = Sim.FreePort();
         using var camera = new Host("camera", "--port", port.ToString());
-        using var sim = Open(port, out var cloud);
-        using var _ = cloud;
+        using var sim = Open(port);
         sim.Press("up");
         Assert.True(sim.UntilScreen("[buttons] Start Liveview | Stop recording"), sim.Screen);
         string log = camera.Output;
@@ -91,8 +82,7 @@ public class CameraTests
     public void ACameraThatDoesNotAnswerLeavesTheButtonsUsable()
     {
         int port = Sim.FreePort();
-        using var sim = Open(port, out var cloud);
-        using var _ = cloud;
+        using var sim = Open(port);
         sim.Press("return");
         sim.Press("up");
         sim.Until(() => false, 1.5);
@@ -110,8 +100,7 @@ public class CameraTests
     {
         int port = Sim.FreePort();
         using var camera = new Host("camera", "--port", port.ToString(), "--seed");
-        using var sim = Open(port, out var cloud);
-        using var _ = cloud;
+        using var sim = Open(port);
         string day = DateTime.Now.Date.AddDays(-1).ToString("yyyy-MM-dd");
         Assert.True(sim.UntilScreen(Gallery + "/Dates/Date(Clone): " + day), sim.Screen);
 

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Linq;
 using Ixvavo.Core.Helpers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,50 +7,34 @@ using P = ProjectManager.PROJECT_TYPES;
 
 public sealed class NavigationTests : IDisposable
 {
-    readonly int cloudPort = Sim.FreePort(), tcp = Sim.FreePort(), udp = Sim.FreePort();
     Sim sim;
-    Host cloud, board;
 
-    public void Dispose() { sim?.Dispose(); board?.Dispose(); cloud?.Dispose(); }
+    public void Dispose() => sim?.Dispose();
 
     // Cloud and SEATRAC board stand-ins (the board at fix north east depth), first site, first or second plan, Start.
     void Boot(P project, string menu, string fix = "0 0 0", bool secondPlan = false)
     {
         sim?.Dispose();
-        sim = new Sim(s => { s.ixvavoCloudIp = "127.0.0.1:" + cloudPort; s.computerBoardTcpPort = tcp; s.computerBoardUdpPort = udp; });
-        cloud ??= new Host("cloud", "--port", cloudPort.ToString(), "--store", Path.Combine(sim.Data, "store"));
-        board ??= new Host("board", "seatrac", "--tcp", tcp.ToString(), "--udp", udp.ToString());
-        board.Send(fix);
-        sim.Start(project);
-        Keys(null, "[buttons] Select | Scroll Up | Scroll Down | () | Quit");
-        Keys("return", "[buttons] Select | Scroll Up | Scroll Down | Back | Quit");
+        sim = new Sim().WithCloud().WithBoard();
+        sim.Board.Send(fix);
+        sim.Boot(project);
         if (secondPlan) sim.Press("down");
-        Keys("return", "Start | Quit");
-        if (menu != null) Keys("left", menu);
+        sim.Keys("return", "Start | Quit");
+        if (menu != null) sim.Keys("left", menu);
     }
-
-    string Buttons => sim.Screen.Split('\n').LastOrDefault(l => l.StartsWith("[buttons]"))?.TrimEnd() ?? "";
-
-    void Keys(string key, string buttons)
-    {
-        if (key != null) sim.Press(key);
-        Assert.True(sim.Until(() => Buttons.Contains(buttons), 40), buttons + "\n" + sim.Screen);
-    }
-
-    static bool Near(Vector3 a, Vector3 b) => (a - b).magnitude < 0.01f;
 
     static Vector3 Acoustic => Managers.trackingManager.getAcousticPosition();
 
     [Fact]
     public void ViewModeSwitchesCamerasAndZoomsWithinBoundsOnlyInTopView()
     {
-        Boot(P.GARBERO, "[buttons] View Mode | Add POI | Other | () | Quit");
+        Boot(P.GARBERO, Sim.Menu);
         Camera top = Managers.environmentManager.topCamera, third = Managers.environmentManager.thirdPersonCamera;
-        Keys("return", "[buttons] Top View | Zoom IN | Zoom OUT | Reset View | Back");
+        sim.Keys("return", "[buttons] Top View | Zoom IN | Zoom OUT | Reset View | Back");
         Assert.True(top.depth > third.depth);
-        Keys("return", "[buttons] First Person | (Zoom IN) | (Zoom OUT) | (Reset View) | Back");
+        sim.Keys("return", "[buttons] First Person | (Zoom IN) | (Zoom OUT) | (Reset View) | Back");
         Assert.True(third.depth > top.depth);
-        Keys("return", "[buttons] Top View | Zoom IN | Zoom OUT | Reset View | Back");
+        sim.Keys("return", "[buttons] Top View | Zoom IN | Zoom OUT | Reset View | Back");
 
         Vector3 start = top.transform.position;
         Assert.Equal(20f, top.orthographicSize);
@@ -64,7 +46,7 @@ public sealed class NavigationTests : IDisposable
         sim.Press("left");
         Assert.Equal(20f, top.orthographicSize);
         Assert.Equal(start, top.transform.position);
-        Keys("right", "[buttons] View Mode | Add POI | Other | () | Quit");
+        sim.Keys("right", Sim.Menu);
     }
 
     [Fact]
@@ -72,21 +54,21 @@ public sealed class NavigationTests : IDisposable
     {
         Boot(P.GARBERO, "Other");
         var env = Managers.environmentManager;
-        Keys("down", "[buttons] External Camera | Grid OFF | Path OFF | () | Back");
-        Keys("up", "| Grid ON | Path OFF |");
+        sim.Keys("down", "[buttons] External Camera | Grid OFF | Path OFF | () | Back");
+        sim.Keys("up", "| Grid ON | Path OFF |");
         Assert.True(env.grid.activeSelf);
         Assert.False(env.baseMapsParent.activeSelf);
-        Keys("up", "| Grid OFF |");
+        sim.Keys("up", "| Grid OFF |");
         Assert.False(env.grid.activeSelf);
         Assert.True(env.baseMapsParent.activeSelf);
 
         var route = GameObject.Find("RouteLine").GetComponent<LineRenderer>();
-        Keys("down", "| Path ON |");
+        sim.Keys("down", "| Path ON |");
         Assert.True(sim.Until(() => route.positionCount == 1, 5));
         var first = DateTime.Now;
         Assert.True(sim.Until(() => route.positionCount == 2, 5));
         Assert.True(DateTime.Now - first > TimeSpan.FromSeconds(0.9));
-        Keys("down", "| Path OFF |");
+        sim.Keys("down", "| Path OFF |");
         Assert.Equal(0, route.positionCount);
         Assert.False(env.diver.GetComponent<DiverLineTrackingController>().enabled);
     }
@@ -98,9 +80,9 @@ public sealed class NavigationTests : IDisposable
         Transform maps = Managers.environmentManager.baseMapsParent.transform;
         bool Shown(int i) => maps.Find("basemap_" + i).gameObject.activeSelf;
         Assert.True(Shown(0) && !Shown(1)); // plan 100: bathymetry, hypothesis
-        Keys("left", "| Acoustic | Past | Other");
+        sim.Keys("left", "| Acoustic | Past | Other");
         Assert.True(!Shown(0) && Shown(1));
-        Keys("left", "| Acoustic | Present | Other");
+        sim.Keys("left", "| Acoustic | Present | Other");
         Assert.True(Shown(0) && !Shown(1));
 
         Boot(P.FENRODOR, "| Acoustic | (Present) | Other", secondPlan: true); // plan 101: bathymetry only
@@ -114,35 +96,35 @@ public sealed class NavigationTests : IDisposable
         var calibration = GameObject.Find("Calibration").GetComponent<ReferencePointCalibrationController>();
         calibration.calibrationDuration = 3; // the scene's field: 3 s instead of 30
         Vector3 Saved() { var s = new IxvavoSettings(); s.readSettings(); return s.computerBoardReferencePoint; }
-        Assert.True(sim.Until(() => Near(Acoustic, new Vector3(4, -3, 10))));
+        Assert.True(sim.Until(() => Sim.Near(Acoustic, new Vector3(4, -3, 10), 0.01f)));
 
-        Keys("left", "[buttons] Move | Zoom IN | Zoom OUT | Confirm | Back");
+        sim.Keys("left", "[buttons] Move | Zoom IN | Zoom OUT | Confirm | Back");
         Assert.True(calibration.calibrationPanel.activeSelf);
-        Keys("return", "[buttons] Up | Down | Left | Right | Back");
+        sim.Keys("return", "[buttons] Up | Down | Left | Right | Back");
         sim.Press("return");
         sim.Press("left"); // the pin 2 m north and 2 m east (a tenth of the size 20)
         Assert.Contains("Point selected on map | NED: N=2.00 E=2.00", sim.Screen);
-        Keys("right", "[buttons] Move | Zoom IN | Zoom OUT | Confirm | Back");
+        sim.Keys("right", "[buttons] Move | Zoom IN | Zoom OUT | Confirm | Back");
         sim.Press("up");
         Assert.Equal(18f, calibration.calibrationCamera.orthographicSize);
         sim.Press("down");
 
-        Keys("left", "[buttons] Set diver location | Set base location | () | () | Back");
+        sim.Keys("left", "[buttons] Set diver location | Set base location | () | () | Back");
         sim.Press("up");
         Assert.True(sim.UntilScreen("Reference Point saved!"));
         Assert.Equal(new Vector3(2, 0, 2), Saved());
-        Assert.True(sim.Until(() => Near(Acoustic, new Vector3(6, -3, 12)))); // the next fixes follow
+        Assert.True(sim.Until(() => Sim.Near(Acoustic, new Vector3(6, -3, 12), 0.01f))); // the next fixes follow
 
-        Keys("return", "[buttons] () | () | () | () | Cancel");
-        Keys("right", "[buttons] Move | Zoom IN | Zoom OUT | Confirm | Back");
+        sim.Keys("return", "[buttons] () | () | () | () | Cancel");
+        sim.Keys("right", "[buttons] Move | Zoom IN | Zoom OUT | Confirm | Back");
         Assert.True(sim.UntilScreen("Calibration cancelled!"));
-        Keys("left", "[buttons] Set diver location");
-        Keys("return", "Cancel");
+        sim.Keys("left", "[buttons] Set diver location");
+        sim.Keys("return", "Cancel");
         Assert.True(sim.UntilScreen("Calibration completed!", 10));
-        Keys(null, "[buttons] Move | Zoom IN | Zoom OUT | Confirm | Back");
+        sim.Keys(null, "[buttons] Move | Zoom IN | Zoom OUT | Confirm | Back");
         // moved by the pin minus the averaged fixes: (2,0,2) + (2,0,2) - (6,-3,12), y kept 0
-        Assert.True(Near(Saved(), new Vector3(-2, 0, -8)));
-        Assert.True(sim.Until(() => Near(Acoustic, new Vector3(2, -3, 2)))); // the diver at the pin
+        Assert.True(Sim.Near(Saved(), new Vector3(-2, 0, -8), 0.01f));
+        Assert.True(sim.Until(() => Sim.Near(Acoustic, new Vector3(2, -3, 2), 0.01f))); // the diver at the pin
     }
 
     [Fact]
@@ -150,26 +132,26 @@ public sealed class NavigationTests : IDisposable
     {
         Boot(P.FENRODOR, null, "10 4 3");
         var tracking = Managers.trackingManager;
-        Assert.True(tracking.VioDisabledForDebug && Buttons.Contains("| Vio Disabled | Start |"));
-        Keys("down", "[buttons] () | () | Vio Enabled | Start | Quit");
+        Assert.True(tracking.VioDisabledForDebug && sim.Buttons.Contains("| Vio Disabled | Start |"));
+        sim.Keys("down", "[buttons] () | () | Vio Enabled | Start | Quit");
         Assert.False(tracking.VioDisabledForDebug);
         Input.compass.trueHeading = 90; // north a quarter turn from the AR session's axes
-        Assert.True(sim.Until(() => Near(Acoustic, new Vector3(4, -3, 10))));
+        Assert.True(sim.Until(() => Sim.Near(Acoustic, new Vector3(4, -3, 10), 0.01f)));
 
-        Keys("left", "| Acoustic | Present | Other");
+        sim.Keys("left", "| Acoustic | Present | Other");
         Assert.True(sim.UntilScreen("Vio Status: Tracking | Vio Problem: None"));
         Assert.Equal(Color.green, GameObject.Find("VioStatusPanel/Background").GetComponent<Image>().color);
 
         // Hybrid (no signal quality from SEATRAC): the fix when VIO began tracking plus the VIO motion since.
-        Assert.True(Near(tracking.getHybridPosition(), new Vector3(4, -3, 10)));
+        Assert.True(Sim.Near(tracking.getHybridPosition(), new Vector3(4, -3, 10), 0.01f));
         GameObject.Find("ARCoreDevice").transform.GetChild(0).localPosition = new Vector3(1, 0, 2);
-        Assert.True(Near(tracking.getVioPosition(), new Vector3(2, 0, -1)));
-        Assert.True(Near(tracking.getHybridPosition(), new Vector3(6, -3, 9)));
+        Assert.True(Sim.Near(tracking.getVioPosition(), new Vector3(2, 0, -1), 0.01f));
+        Assert.True(Sim.Near(tracking.getHybridPosition(), new Vector3(6, -3, 9), 0.01f));
 
-        Keys("down", "| VIO | Present |");
+        sim.Keys("down", "| VIO | Present |");
         Assert.True(sim.UntilScreen("VIO Tracking | NED: N=-1.00 E=2.00 D=-0.00"));
-        Keys("down", "| Hybrid | Present |");
+        sim.Keys("down", "| Hybrid | Present |");
         Assert.True(sim.UntilScreen("Hybrid Tracking | NED: N=9.00 E=6.00 D=3.00"));
-        Keys("down", "| Acoustic | Present |");
+        sim.Keys("down", "| Acoustic | Present |");
     }
 }

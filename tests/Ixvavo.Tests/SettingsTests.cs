@@ -24,13 +24,11 @@ public class SettingsTests
     [Fact]
     public void SaveKeepsOnlyEditedFieldsAndRetryReachesTheNewCloudAlsoAfterRestart()
     {
-        int port = Sim.FreePort();
-        string store = Path.Combine(Path.GetTempPath(), "ixvavo-store-" + port);
-        using var cloud = new Host("cloud", "--port", port.ToString(), "--store", store);
-        using var sim = new Sim();
+        using var sim = new Sim(s => s.ixvavoCloudIp = "127.0.0.1:" + Sim.FreePort()).WithCloud(); // the cloud, not where the settings say
+        int port = sim.CloudPort;
         var before = Saved();
         sim.Start();
-        Assert.True(sim.UntilScreen("[buttons] () | () | Retry | Continue | Quit"), sim.Screen);
+        Assert.True(sim.UntilScreen(Sim.Offline), sim.Screen);
         sim.Press("d");
         Assert.Contains(Panel + "CloudAddressRow/CloudAddress/Placeholder: " + before.ixvavoCloudIp, sim.Screen);
         Assert.Contains(Panel + "TcpPortRow/TcpPort/Placeholder: " + before.computerBoardTcpPort, sim.Screen);
@@ -56,12 +54,11 @@ public class SettingsTests
         Assert.True(sim.UntilScreen("Restart Ixvavo"), sim.Screen);
         sim.Press("up");
         int mark = sim.Screen.Length;
-        Assert.True(sim.Until(() => sim.Screen.Substring(mark).Contains("[buttons] Select | Scroll Up | Scroll Down | () | Quit")), sim.Screen);
+        Assert.True(sim.Until(() => sim.Screen.Substring(mark).Contains(Sim.Sites)), sim.Screen);
         mark = sim.Screen.Length;
         sim.Press("x");
         sim.Until(() => false, 1);
         Assert.DoesNotContain("[buttons]", sim.Screen.Substring(mark));
-        try { Directory.Delete(store, true); } catch (IOException) { }
     }
 
     [Fact]
@@ -70,7 +67,7 @@ public class SettingsTests
         using var sim = new Sim();
         string file = File.ReadAllText(IxvavoSettings.getSettingsFilePath());
         sim.Start();
-        Assert.True(sim.UntilScreen("[buttons] () | () | Retry | Continue | Quit"), sim.Screen);
+        Assert.True(sim.UntilScreen(Sim.Offline), sim.Screen);
         int checks = sim.Screen.Split("Checking connection").Length;
         sim.Press("d");
         Type(sim, "10.1.1.1");
@@ -95,7 +92,7 @@ public class SettingsTests
     {
         using var sim = new Sim(s => s.computerBoardType = IxvavoSettings.COMPUTER_BOARD_TYPE.WSENSE);
         sim.Start(ProjectManager.PROJECT_TYPES.TELDERIA);
-        Assert.True(sim.UntilScreen("[buttons] () | () | Retry | Continue | Quit"), sim.Screen);
+        Assert.True(sim.UntilScreen(Sim.Offline), sim.Screen);
         sim.Press("d");
         var c = Controller;
         Assert.True(c.tcpPort.gameObject.activeInHierarchy);

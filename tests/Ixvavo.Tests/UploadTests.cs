@@ -43,14 +43,12 @@ public class UploadTests
     [Fact]
     public void AClosedSessionGoesUpWholeAtBootAndLeavesTheTabletWhileAnOpenOneStays()
     {
-        int port = Sim.FreePort();
-        using var sim = new Sim(s => s.ixvavoCloudIp = "127.0.0.1:" + port);
+        using var sim = new Sim().WithCloud();
         string store = Path.Combine(sim.Data, "store");
-        using var cloud = new Host("cloud", "--port", port.ToString(), "--store", store);
         var open = Session(sim, false);
         var closed = Session(sim, true);
         sim.Start();
-        Assert.True(sim.Until(() => !Directory.Exists(closed.absolute_basepath)), cloud.Output);
+        Assert.True(sim.Until(() => !Directory.Exists(closed.absolute_basepath)), sim.Cloud.Output);
 
         var session = Stored(store, "session.json");
         Assert.Equal("AA:BB:CC:00:11:22", (string)session["id_device"]);
@@ -74,27 +72,26 @@ public class UploadTests
     [Fact]
     public void NothingGoesUpOfflineAndAFailedStepKeepsTheSessionAndItsCloudId()
     {
-        int port = Sim.FreePort();
-        using var sim = new Sim(s => s.ixvavoCloudIp = "127.0.0.1:" + port);
+        using var sim = new Sim();
         string store = Path.Combine(sim.Data, "store");
         var s = Session(sim, true);
         string sketch = Path.Combine(s.absolute_basepath, "sketch_notes", "0", "image.jpg");
         File.Move(sketch, sketch + ".away");
         sim.Start();
-        Assert.True(sim.UntilScreen("[buttons] () | () | Retry | Continue | Quit"), sim.Screen);
+        Assert.True(sim.UntilScreen(Sim.Offline), sim.Screen);
         Assert.DoesNotContain("[cloud_id]", Info(s));
 
-        using var cloud = new Host("cloud", "--port", port.ToString(), "--store", store);
+        sim.WithCloud();
         sim.Press("down");                                       // Retry: online now; the sketch cannot be read
-        Assert.True(sim.Until(() => !Directory.Exists(Path.Combine(s.absolute_basepath, "photos", "recreative", "0"))), cloud.Output);
+        Assert.True(sim.Until(() => !Directory.Exists(Path.Combine(s.absolute_basepath, "photos", "recreative", "0"))), sim.Cloud.Output);
         Assert.Contains("[cloud_id]:1", Info(s));
         Assert.True(Directory.Exists(Path.Combine(s.absolute_basepath, "textual_notes", "0")));
         Assert.False((bool)Stored(store, "session.json")["completed"]);
 
         File.Move(sketch + ".away", sketch);
         EngineRuntime.LoadScene();                               // the next boot goes on with cloud id 1
-        Assert.True(sim.Until(() => !Directory.Exists(s.absolute_basepath)), cloud.Output);
-        Assert.Equal(2, cloud.Output.Split("POST /divycloudws/public/api/createDiveSession").Length);
+        Assert.True(sim.Until(() => !Directory.Exists(s.absolute_basepath)), sim.Cloud.Output);
+        Assert.Equal(2, sim.Cloud.Output.Split("POST /divycloudws/public/api/createDiveSession").Length);
         Assert.True((bool)Stored(store, "session.json")["completed"]);
         Assert.True(File.Exists(Path.Combine(store, "sessions", "1", "sketch_notes", "1", "image.jpg")));
         Assert.True(File.Exists(Path.Combine(store, "sessions", "1", "textual_notes", "1", "info.json")));
