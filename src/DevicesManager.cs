@@ -140,8 +140,8 @@ public partial class DevicesManager : MonoBehaviour, IGameManager
     {
         Debug.Log("Connecting to the ComputerBoard...");
 
-        // A new attempt starts only from OFF or FAILED. Connecting, GPS fix states, CONNECTED and
-        // SKIPPED are ignored.
+        // A new attempt starts only from OFF, FAILED or SKIPPED. Connecting, GPS fix states and
+        // CONNECTED are ignored.
         if (isComputerBoardDisconnected()) {
 			new Thread (task_StartComputerBoard).Start ();
         }
@@ -216,8 +216,7 @@ public partial class DevicesManager : MonoBehaviour, IGameManager
 
     public void skipComputerBoardConnection()
     {
-        // SKIPPED counts as neither connected, connecting nor disconnected, so StartComputerBoard
-        // ignores it.
+        // SKIPPED counts as disconnected, so StartComputerBoard can still connect later.
         Managers.deviceManager.ComputerBoardConnectionStatus = COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTION_SKIPPED;
     }
 
@@ -238,7 +237,8 @@ public partial class DevicesManager : MonoBehaviour, IGameManager
     public bool isComputerBoardDisconnected()
     {
         return ComputerBoardConnectionStatus == COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_OFF ||
-                ComputerBoardConnectionStatus == COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTION_FAILED;
+                ComputerBoardConnectionStatus == COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTION_FAILED ||
+                ComputerBoardConnectionStatus == COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTION_SKIPPED;
     }
 
     void task_StartComputerBoard()

@@ -70,7 +70,7 @@ public sealed class BoardTests : IDisposable
     }
 
     [Fact]
-    public void FailedConnectionOffersSkipRetryQuitAndSkipGoesOnWithoutBoard()
+    public void FailedConnectionOffersSkipRetryQuitAndSkipGoesOnWithoutBoardUntilConnectBoard()
     {
         Boot(BoardType.SEATRAC, false);
         Assert.True(sim.UntilScreen("Connection failed!"), sim.Screen);
@@ -80,6 +80,15 @@ public sealed class BoardTests : IDisposable
         sim.Press("down"); // Skip
         Assert.True(sim.UntilScreen("Connection skipped! |  | Press the start button to begin the navigation."), sim.Screen);
         StartNavigation();
+
+        // The board comes up later: Other, Connect Board, then the start menu again.
+        sim.WithBoard();
+        sim.Keys("down", "[buttons] External Camera | Grid OFF | Path OFF | Connect Board | Back");
+        sim.Press("left");
+        Assert.True(sim.Until(() => sim.Buttons == "[buttons] () | () | () | Start | Quit"), sim.Screen);
+        sim.Keys("left", Sim.Menu);
+        sim.Board.Send("12.5 -3.2 8");
+        Assert.True(sim.Until(() => Sim.Near(Diver, new Vector3(-3.2f, -8, 12.5f))), Diver + "\n" + sim.Screen);
     }
 
     [Fact]
