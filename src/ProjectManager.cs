@@ -60,6 +60,7 @@ public class ProjectManager : MonoBehaviour, IGameManager
         // the device locale, for example a decimal comma.
         Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
         requestPermissions();
+        modifySettings();
         ixvavoSettings.readSettings();
         // Only x and z are taken from the settings. y keeps its current value, which is 0 after
         // start-up.
