@@ -91,6 +91,8 @@ public class DiveSessionManager : MonoBehaviour, IGameManager
                                 DiveSessionCreationStatus = DIVE_SESSION_CREATION_STATUS.DIVE_SESSION_CREATED;
                             },
                             (string _onErrorResponse) => {
+                                // No earlier session stays current after a failed creation.
+                                diveSession = null;
                                 DiveSessionCreationStatus = DIVE_SESSION_CREATION_STATUS.DIVE_SESSION_CREATION_FAILED;
                             });
         yield break;

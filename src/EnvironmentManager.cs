@@ -154,6 +154,8 @@ public partial class EnvironmentManager : MonoBehaviour, IGameManager
 
     public void loadBasemapsInEnvironment()
     {
+        // A new load starts from no types, so its basemap names can be added again.
+        basemapsTypes.Clear();
         StartCoroutine(coroutine_basemapsInstantiation(0));
     }
 

@@ -26,7 +26,7 @@ public class PoiManager : MonoBehaviour, IGameManager
             return this.poiLoadingStatus;
         }
         // The event fires on every assignment, even when the value is unchanged, so each progress
-        // callback of a 3D load raises POI_LOADING_STATUS_CHANGED again.
+        // callback of a 3D load while loading raises POI_LOADING_STATUS_CHANGED again.
         private set
         {
             this.poiLoadingStatus = value;
@@ -144,7 +144,10 @@ public class PoiManager : MonoBehaviour, IGameManager
                         // as "(45%)".
                         float _onProgressResponseInPercentage = _onProgressResponse * 100;
                         ExtraStatusMessage = "(" + (int) _onProgressResponseInPercentage + "%)";
-                        PoiLoadingStatus = POI_LOADING_STATUS.POI_LOADING;
+                        // Raised again only while loading: progress after the loop's success or
+                        // after a failure leaves the status as it is.
+                        if (PoiLoadingStatus == POI_LOADING_STATUS.POI_LOADING)
+                            PoiLoadingStatus = POI_LOADING_STATUS.POI_LOADING;
                     },
                     onSuccess: (_onSuccessResponse) =>
                     {
@@ -163,7 +166,7 @@ public class PoiManager : MonoBehaviour, IGameManager
         }
 
         // This is set once the loop has started every load. The 3D load callbacks run on their own
-        // and can set the status again later.
+        // and can set it to failed later.
         PoiLoadingStatus = POI_LOADING_STATUS.POI_LOADING_SUCCESS;
         EventManager.TriggerEvent(Event.NEW_POI_CREATED);
     }

@@ -380,6 +380,7 @@ public class WebServiceManager : MonoBehaviour, IGameManager
             {
                 if (onDownloadDiveProfileError != null)
                     onDownloadDiveProfileError("FAILED TO CREATE DIVE PROFILE ID DIRECTORY IN CACHE");
+                yield break;
             }
 
 
@@ -765,9 +766,17 @@ public class WebServiceManager : MonoBehaviour, IGameManager
 
 
                 // obtain the id of the dive session and update to the dive session
-                JObject jsonObject_response = JObject.Parse(json_server_response);
-                diveSession.cloud_id = jsonObject_response["id_dive_session"].Value<int>();
-                bool userAlreadyRegistered = jsonObject_response["user_registered"].Value<bool>();
+                try
+                {
+                    JObject jsonObject_response = JObject.Parse(json_server_response);
+                    diveSession.cloud_id = jsonObject_response["id_dive_session"].Value<int>();
+                    bool userAlreadyRegistered = jsonObject_response["user_registered"].Value<bool>();
+                } catch (Exception ex)
+                {
+                    if (onDiveSessionUploadFail != null)
+                        onDiveSessionUploadFail("FAILED TO READ DIVE SESSION ID FROM RESPONSE, WHAT: " + ex);
+                    continue;
+                }
 
                 
 

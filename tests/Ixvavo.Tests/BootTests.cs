@@ -80,6 +80,9 @@ public class BootTests
         string info = File.ReadAllText(Path.Combine(Managers.diveSessionManager.diveSession.absolute_basepath, "dive_general_info.txt"));
         Assert.Contains("[id_uwsite]:10\n[id_dive_profile]:100\n[project]:garbero", info);
         Assert.True(sim.UntilScreen("Computer Board [SEATRAC]"), sim.Screen);
+
+        Managers.environmentManager.loadBasemapsInEnvironment();   // a second load goes through to the end
+        Assert.True(sim.Until(() => basemaps.childCount == 4 && Managers.environmentManager.EnvironmentLoadingStatus == EnvironmentManager.ENVIRONMENT_LOADING_STATUS.BASEMAPS_LOADED), sim.Screen);
     }
 
     [Fact]
@@ -120,6 +123,7 @@ public class BootTests
         Assert.True(Booted(sim, PickFirstPlan(sim)), sim.Screen);
         Assert.Equal(1, Downloads());
 
+        File.WriteAllText(Cache(sim, "3DMaps", "8", "3DModel", "README"), "");   // a file with no extension beside the model
         Assert.True(Booted(sim, PickFirstPlan(sim, true)), sim.Screen);   // same last_update: from the cache
         Assert.Equal(1, Downloads());
 

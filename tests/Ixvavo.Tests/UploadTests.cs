@@ -1,6 +1,10 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Ixvavo.Core.Helpers.Cache;
 using Ixvavo.Core.Models;
 using Newtonsoft.Json.Linq;
@@ -11,7 +15,7 @@ using Xunit;
 public class UploadTests
 {
     // A dive session in the tablet's cache, written by the program's own cache helper: one photo,
-    // one sketch, one textual note, a two-line JSON log; closed (with its duration) or still open.
+    // one sketch, a textual note of two lines, a two-line JSON log; closed (with its duration) or still open.
     static DiveSession Session(Sim sim, bool closed)
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
@@ -24,7 +28,7 @@ public class UploadTests
             timestamp = DateTime.Now, sensors_values = "{}", gps_coordinate = new GPSCoordinate(44.3001, 9.2101, -12) };
         var sketch = new SketchNote { filename = "image", fileExtension = "jpg", width = 4, height = 4, timestamp = DateTime.Now,
             sensors_values = "{}", gps_coordinate = new GPSCoordinate(44.3002, 9.2102, -14) };
-        var text = new TextualNote { comment = "moray under the boulder", timestamp = DateTime.Now, sensors_values = "{}", gps_coordinate = new GPSCoordinate(44.3003, 9.2103, -15) };
+        var text = new TextualNote { comment = "moray under the boulder\nby the anchor", timestamp = DateTime.Now, sensors_values = "{}", gps_coordinate = new GPSCoordinate(44.3003, 9.2103, -15) };
         Assert.True(IxvavoCacheHelper.saveTargetPhotoIntoDiveSession(s.keystring_name, 0, photo, jpg));
         Assert.True(IxvavoCacheHelper.saveTargetSketchNoteIntoDiveSession(s.keystring_name, 0, sketch, jpg));
         Assert.True(IxvavoCacheHelper.saveTargetTextualNoteIntoDiveSession(s.keystring_name, 0, text));
@@ -61,7 +65,7 @@ public class UploadTests
         Assert.Equal(-14, (double)Stored(store, "sketch_notes/1/info.json")["gps_coordinate"]["altitude"], 6);
         Assert.True(File.Exists(Path.Combine(store, "sessions", "1", "sketch_notes", "1", "image.jpg")));
         var note = Stored(store, "textual_notes/1/info.json")["textual_note"];
-        Assert.Equal("moray under the boulder", (string)note["comment"]);
+        Assert.Equal("moray under the boulder\nby the anchor", (string)note["comment"]);
         Assert.Equal(9.2103, (double)note["gps_coordinate"]["longitude"], 6);
         Assert.Equal(2, (int)Stored(store, "log.json")[1]["step"]);
 
@@ -96,5 +100,29 @@ public class UploadTests
         Assert.True(File.Exists(Path.Combine(store, "sessions", "1", "sketch_notes", "1", "image.jpg")));
         Assert.True(File.Exists(Path.Combine(store, "sessions", "1", "textual_notes", "1", "info.json")));
         Assert.False(Directory.Exists(Path.Combine(store, "sessions", "1", "photos", "2")));
+    }
+
+    [Fact]
+    public void AReplyWithoutASessionIdFailsThatSessionAndTheNextStillGoesUp()
+    {
+        using var sim = new Sim();
+        Session(sim, true);
+        Session(sim, true);
+        using var cloud = new HttpListener();   // a cloud that answers every request with {}
+        cloud.Prefixes.Add($"http://127.0.0.1:{sim.CloudPort}/");
+        cloud.Start();
+        int created = 0;
+        Task.Run(() =>
+        {
+            while (cloud.IsListening)
+            {
+                var c = cloud.GetContext();
+                if (c.Request.Url.AbsolutePath.EndsWith("/createDiveSession")) Interlocked.Increment(ref created);
+                c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{}"));
+                c.Response.Close();
+            }
+        });
+        sim.Start();
+        Assert.True(sim.Until(() => created == 2), "createDiveSession requests: " + created);
     }
 }

@@ -25,7 +25,7 @@ namespace Ixvavo.Core.Models
         }
 
         /// <summary>
-        /// Equality looks only at type, while the hash code uses only id.
+        /// Equality and the hash code look only at type.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -40,7 +40,7 @@ namespace Ixvavo.Core.Models
 
         public override int GetHashCode()
         {
-            return 1877310944 + this.id.GetHashCode();
+            return 1877310944 + (this.type == null ? 0 : this.type.GetHashCode());
         }
     }
 }

@@ -230,6 +230,8 @@ namespace Ixvavo.Core.Helpers.Cache
                     // bottom-left corner (0,0).
                     return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0), pixelsPerUnit);
                 }
+                // The texture of bytes that do not decode is released here.
+                UnityEngine.Object.Destroy(texture);
             }
             return null;
         }
@@ -424,12 +426,12 @@ namespace Ixvavo.Core.Helpers.Cache
                 string[] temp = full_file_path.Split(directorySeparator);
                 string file_full_name = temp[temp.Length - 1];
 
-                // Only the text up to the first dot becomes the name, and only the part between
-                // the first and second dots becomes the extension. For example, "a.tar.gz" gives
-                // "a" and "tar".
-                string file_name = file_full_name.Split('.')[0];
+                // The extension is the part after the last dot and the name everything before it.
+                // For example, "a.tar.gz" gives "a.tar" and "gz".
+                int last_dot = file_full_name.LastIndexOf('.');
                 // A name with no dot throws here, so the method returns null.
-                string file_extension = file_full_name.Split('.')[1];
+                string file_name = file_full_name.Substring(0, last_dot);
+                string file_extension = file_full_name.Substring(last_dot + 1);
 
                 string[] res = new string[2] { file_name, file_extension };
                 return res;
@@ -453,9 +455,9 @@ namespace Ixvavo.Core.Helpers.Cache
                 string[] temp = Directory.GetFiles(full_directory_path);
                 foreach (var e in temp)
                 {
-                    // If any file has no dot, getFileNameAndFileExtension returns null and
-                    // indexing it throws. The catch then makes the whole grouping return null.
+                    // A file with no dot has no extension to group by and is skipped.
                     string[] splitted_path = getFileNameAndFileExtension(e, false);
+                    if (splitted_path == null) continue;
 
                     // The key is the extension without its dot. Each list holds the bare file
                     // names that share that extension.

@@ -306,8 +306,8 @@ namespace Ixvavo.Core.Helpers.Cache
                     string type = IxvavoCacheHelper.getTagValueInFile("[type]", diveSession.absolute_basepath, "dive_general_info", "txt");
                     string keystring = IxvavoCacheHelper.getTagValueInFile("[keystring]", diveSession.absolute_basepath, "dive_general_info", "txt");
                     // dive_duration is written only by closeDiveSessionInstance. For a session
-                    // that was never closed, int.Parse throws, and every field assigned after that
-                    // point keeps its default.
+                    // that was never closed, int.Parse throws; it is parsed last, so every other
+                    // field is already set.
                     string dive_duration = IxvavoCacheHelper.getTagValueInFile("[dive_duration]", diveSession.absolute_basepath, "dive_general_info", "txt");
                     // creation_date is written with DateTime.Now.ToString() in the current
                     // culture. Parsing it back assumes the device culture has not changed since
@@ -318,9 +318,9 @@ namespace Ixvavo.Core.Helpers.Cache
                     diveSession.cloud_project = project;
                     diveSession.type = type;
                     diveSession.keystring_name = keystring;
-                    diveSession.duration = int.Parse(dive_duration);
                     diveSession.device = new Device();
                     diveSession.device.hardware_signature = id_device;
+                    diveSession.duration = int.Parse(dive_duration);
                 }
                 catch (Exception e)
                 {
@@ -449,7 +449,7 @@ namespace Ixvavo.Core.Helpers.Cache
                         string altitude = getTagValueInFile("[altitude]", textualNote.absolute_cache_resource_pathfolder, "info", "txt");
                         string sensors = getTagValueInFile("[sensors]", textualNote.absolute_cache_resource_pathfolder, "info", "txt");
                         string timestamp = getTagValueInFile("[timestamp]", textualNote.absolute_cache_resource_pathfolder, "info", "txt");
-                        textualNote.comment = comment;
+                        textualNote.comment = System.Text.RegularExpressions.Regex.Replace(comment, @"\\([\\nr])", m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value == "r" ? "\r" : "\\");
                         textualNote.gps_coordinate.latitude = double.Parse(latitude);
                         textualNote.gps_coordinate.longitude = double.Parse(longitude);
                         textualNote.gps_coordinate.altitude = double.Parse(altitude);
@@ -1254,7 +1254,9 @@ namespace Ixvavo.Core.Helpers.Cache
                 }
                 // save information into info.txt
                 string info_text = "";
-                info_text += "[comment]:" + textualNote.comment + "\n";
+                // The comment keeps to one line: backslashes and line breaks are written as \\, \n
+                // and \r, and read back by loadDiveSessionFromCache.
+                info_text += "[comment]:" + textualNote.comment.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r") + "\n";
                 info_text += "[latitude]:" + textualNote.gps_coordinate.latitude + "\n";
                 info_text += "[longitude]:" + textualNote.gps_coordinate.longitude + "\n";
                 info_text += "[altitude]:" + textualNote.gps_coordinate.altitude + "\n";
