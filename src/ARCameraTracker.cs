@@ -11,7 +11,7 @@ public class ARCameraTracker : MonoBehaviour {
 	}
 		
 	void OnDestroy() {
-	
+		UnityARSessionNativeInterface.ARFrameUpdatedEvent -= FirstFrameUpdate;
 	}
 		
 	/// <summary>

@@ -108,7 +108,7 @@ public class ARCoreController : VioController
         CreateSession();
 
         // Compass readings are collected every frame until tracking starts; the heading is their
-        // plain mean.
+        // circular mean.
         while (Session.Status != SessionStatus.Tracking)
         {
             float angle = Input.compass.trueHeading;
@@ -117,8 +117,8 @@ public class ARCoreController : VioController
             yield return null;
         }
 
-        // A plain mean fails across north: readings 359 and 1 give 180, not 0.
-        TrueHeading = TrueHeadingValues.Average();
+        // The mean of the unit vectors holds across north: readings 359 and 1 give 0, not 180.
+        TrueHeading = Mathf.Atan2(TrueHeadingValues.Average(h => Mathf.Sin(DegreeToRadian(h))), TrueHeadingValues.Average(h => Mathf.Cos(DegreeToRadian(h)))) * Mathf.Rad2Deg;
         Debug.Log("ARcore calibration. Average Compass=" + TrueHeading);       
 
         TrueHeading = DegreeToRadian(TrueHeading);

@@ -282,8 +282,8 @@ public class AdvancedSettingsController : MonoBehaviour
         referenceN.contentType = mContentType;
         referenceE.contentType = mContentType;
         referenceD.contentType = mContentType;
-        // Five digits cover every port up to 65535, though larger five digit numbers are still
-        // accepted.
+        // Five digits cover every port up to 65535; saveSettings refuses larger five digit
+        // numbers.
         tcpPort.characterLimit = 5;
         udpPort.characterLimit = 5;
     }
@@ -294,10 +294,11 @@ public class AdvancedSettingsController : MonoBehaviour
         // Empty fields are skipped, so only edited values replace the stored ones.
         if (computerBoardIp.text != "")
             ixvavoSettings.computerBoardIp = computerBoardIp.text;
-        if (tcpPort.text != "")
-            Int32.TryParse(tcpPort.text, out ixvavoSettings.computerBoardTcpPort);
-        if (udpPort.text != "")
-            Int32.TryParse(udpPort.text, out ixvavoSettings.computerBoardUdpPort);        
+        // A port that does not parse or lies outside 1..65535 keeps the stored one.
+        if (tcpPort.text != "" && Int32.TryParse(tcpPort.text, out int tcp) && tcp > 0 && tcp <= 65535)
+            ixvavoSettings.computerBoardTcpPort = tcp;
+        if (udpPort.text != "" && Int32.TryParse(udpPort.text, out int udp) && udp > 0 && udp <= 65535)
+            ixvavoSettings.computerBoardUdpPort = udp;        
         if (externalCameraUrl.text != "")
             ixvavoSettings.externalCameraUrl = externalCameraUrl.text;
         if (ixvavoCloudIp.text != "")

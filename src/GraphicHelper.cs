@@ -29,6 +29,7 @@ public static class GraphicHelper
         mCamera.Render();
         RenderTexture.active = renderTexture;
         snap.ReadPixels(rec, 0, 0);
+        snap.Apply();
 
         mCamera.targetTexture = null;
         RenderTexture.active = null;

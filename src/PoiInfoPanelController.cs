@@ -45,6 +45,7 @@ public class PoiInfoPanelController : MonoBehaviour
             // Sprites loaded from the cache are destroyed here, otherwise each opening would leave
             // a texture in memory.
             Destroy(poiImage.sprite.texture);
+            isDefaultPoiImage = true;
         }
     }
 

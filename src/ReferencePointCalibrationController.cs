@@ -192,6 +192,8 @@ public class ReferencePointCalibrationController : MonoBehaviour
 
     public void startCalibration()
     {
+        // A calibration still running is stopped first, so only one adds its offset.
+        StopAllCoroutines();
         StartCoroutine(calibrationCoroutine());
     }
 

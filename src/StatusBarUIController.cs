@@ -109,13 +109,14 @@ public class StatusBarUIController : MonoBehaviour {
  
 
     /// <summary>
-    /// Stopping right after the setter cancels the slide in after its first step, so no slide out
-    /// follows and the text stays until the next set.
+    /// Stopping right after the setter cancels the slide in after its first step, so the bar is put
+    /// at rest at once; no slide out follows and the text stays until the next set.
     /// </summary>
     public void setStatusStringWithoutFadeOut(string status)
     {
         StatusString = status;
         StopAllCoroutines();
+        mRectTransform.anchoredPosition = new Vector2(mRectTransform.anchoredPosition.x, initialYPosition);
     }
 
     void setStatusBarVisible(bool visible)

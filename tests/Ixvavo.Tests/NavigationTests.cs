@@ -153,5 +153,12 @@ public sealed class NavigationTests : IDisposable
         sim.Keys("down", "| Hybrid | Present |");
         Assert.True(sim.UntilScreen("Hybrid Tracking | NED: N=9.00 E=6.00 D=3.00"));
         sim.Keys("down", "| Acoustic | Present |");
+
+        // Calibrating again facing north, the readings on both sides of 0/360 give north: the pose is not turned.
+        Input.compass.trueHeading = 359;
+        tracking.vioController.initVioEngine();
+        Input.compass.trueHeading = 1;
+        tracking.vioController.getVioCamera().transform.localPosition = new Vector3(1, 0, 2);
+        Assert.True(sim.Until(() => Sim.Near(tracking.getVioPosition(), new Vector3(1, 0, 2)), 5), tracking.getVioPosition().ToString());
     }
 }

@@ -59,6 +59,21 @@ public class RulesTests
     }
 
     [Fact]
+    public void StatusWithoutFadeOutPutsTheBarAtRestAfterAnEarlierStatusSlidOut()
+    {
+        using var sim = new Sim();
+        sim.Start();
+        Assert.True(sim.UntilScreen(Sim.Offline), sim.Screen);
+        var bar = GameObject.Find("StatusBar").GetComponent<StatusBarUIController>();
+        var rect = bar.GetComponent<RectTransform>();
+        bar.stayVisibleSeconds = 0.1f;
+        bar.StatusString = "first";
+        Assert.True(sim.Until(() => rect.anchoredPosition.y >= 60, 5)); // slid out of view
+        bar.setStatusStringWithoutFadeOut("second");
+        Assert.False(sim.Until(() => rect.anchoredPosition.y != 0, 1), rect.anchoredPosition.ToString()); // at rest, no slide out
+    }
+
+    [Fact]
     public void NestedWebCoroutinesRunInOrderAndReportErrors()
     {
         using var sim = new Sim();

@@ -44,10 +44,15 @@ namespace Ixvavo.Core.Controllers
         void Start()
         {
             arkit_data_tracking = new ARKitController.ArkitDataTracking();
-            // Frames are only delivered after this subscription. Nothing here removes it.
+            // Frames are only delivered after this subscription. OnDestroy removes it.
             UnityARSessionNativeInterface.ARFrameUpdatedEvent += ARFrameUpdated;
             ARKIT_parent.SetActive(true);
             isARkitEnabled = true;
+        }
+
+        void OnDestroy()
+        {
+            UnityARSessionNativeInterface.ARFrameUpdatedEvent -= ARFrameUpdated;
         }
 
        /// <summary>
@@ -108,7 +113,10 @@ namespace Ixvavo.Core.Controllers
                     panel_arkit_status_info.GetComponent<Image>().color = Color.yellow;
                 }
             }
-            catch(System.Exception) { }
+            catch(System.Exception e)
+            {
+                DebugLogHelper.printLog("ARKitController", "Cannot update ARKit tracking, WHAT: " + e, DebugLogHelper.LOG_TYPE.ERROR);
+            }
         }
 
     }
