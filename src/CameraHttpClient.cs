@@ -76,6 +76,7 @@ public class CameraHttpClient : MonoBehaviour
             outputJson.Invoke(json);
                
         }
+        myWww.Dispose();
 
     }
 

@@ -14,6 +14,7 @@ public class ContentView : MonoBehaviour {
 
     public Sprite defaultSprite;
 
+    private Sprite photoSprite;
     private bool loop;
     private bool isPlayMovie;
 
@@ -71,6 +72,7 @@ public class ContentView : MonoBehaviour {
         if (!www.isDone || !string.IsNullOrEmpty(www.error))
         {
             Debug.LogError("Load Failed");
+            www.Dispose();
             yield break;
         }
 
@@ -79,9 +81,17 @@ public class ContentView : MonoBehaviour {
         // image.
         Texture2D texTmp = new Texture2D(2, 2);
         www.LoadImageIntoTexture(texTmp);
+        www.Dispose();
 
+        // The photo viewed before is destroyed with its texture.
+        if (photoSprite != null)
+        {
+            Destroy(photoSprite.texture);
+            Destroy(photoSprite);
+        }
         // A pivot of Vector2.zero puts the sprite origin at its bottom-left corner.
-        surfaceView.sprite = Sprite.Create(texTmp, new Rect(0, 0, texTmp.width, texTmp.height), Vector2.zero);
+        photoSprite = Sprite.Create(texTmp, new Rect(0, 0, texTmp.width, texTmp.height), Vector2.zero);
+        surfaceView.sprite = photoSprite;
         
 
     }

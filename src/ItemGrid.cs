@@ -8,7 +8,8 @@ public class ItemGrid : MonoBehaviour
     public GameObject prefabThumbnail;
     public ContentView contentView;
 
-    
+    // The thumbnails' own sprites, destroyed with their textures when the grid is reset.
+    List<Sprite> thumbnailSprites = new List<Sprite>();
 
     /// <summary>
     /// Rebuilds the grid; each thumbnail loads on its own and a click opens the full file in
@@ -42,8 +43,8 @@ public class ItemGrid : MonoBehaviour
         while (!www.isDone)
         {
             elapsedTime += Time.deltaTime;
-            // Gives up waiting after 10 seconds; the error check below is then all that stops a
-            // partial image from being used.
+            // Gives up waiting after 10 seconds; the check below then drops the unfinished
+            // download.
             if (elapsedTime >= 10.0f)
             {
 
@@ -55,20 +56,35 @@ public class ItemGrid : MonoBehaviour
         }
 
         // when download is done, start display process
-        if (!string.IsNullOrEmpty(www.error))
+        if (!www.isDone || !string.IsNullOrEmpty(www.error))
         {
             Debug.LogError("Load Failed");
+            www.Dispose();
+            yield break;
+        }
+        // A new grid has destroyed this thumbnail meanwhile.
+        if (thumbnail == null)
+        {
+            www.Dispose();
             yield break;
         }
         // The 2x2 size is a placeholder; LoadImageIntoTexture resizes the texture to the
         // downloaded image.
         Texture2D texTmp = new Texture2D(2, 2);
         www.LoadImageIntoTexture(texTmp);
+        www.Dispose();
         thumbnail.sprite = Sprite.Create(texTmp, new Rect(0, 0, texTmp.width, texTmp.height), Vector2.zero);
+        thumbnailSprites.Add(thumbnail.sprite);
     }
 
     public void resetGridList()
     {
+        foreach (Sprite sprite in thumbnailSprites)
+        {
+            Destroy(sprite.texture);
+            Destroy(sprite);
+        }
+        thumbnailSprites.Clear();
         if (gameObject.transform.childCount > 0)
         {
             Image[] imageArray = gameObject.GetComponentsInChildren<Image>();

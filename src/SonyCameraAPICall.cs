@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using SimpleJSON;
 using System;
+using System.Globalization;
 using UnityEngine.Networking;
 using Newtonsoft.Json.Linq;
 
@@ -113,18 +114,14 @@ public class SonyCameraAPICall : MonoBehaviour
     //}
 
     public void setCameraTime(DateTime time, Action<bool> callback_response) {
-        // The time sent to the camera is shifted forward one year from the value passed in.
-        time = time.AddYears(1);
-
         JObject jsonRequest = new JObject();
         jsonRequest.Add("method", "setCurrentTime");
         JArray paramsValue = new JArray();
         JObject innerParams = new JObject();
-        // Picks entry 16 of the current culture's DateTime formats and appends "Z", so the wire
-        // format depends on that culture's format list.
-        innerParams.Add("dateTime", time.GetDateTimeFormats()[16] + "Z");
-        // The offset comes from the device's local time zone at the shifted time, in minutes, and
-        // can be fractional or negative.
+        // The time in UTC, whatever the device's culture, marked "Z".
+        innerParams.Add("dateTime", time.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture) + "Z");
+        // The offset comes from the device's local time zone at that time, in minutes, and can be
+        // fractional or negative.
         innerParams.Add("timeZoneOffsetMinute", TimeZone.CurrentTimeZone.GetUtcOffset(time).TotalMinutes);
         innerParams.Add("dstOffsetMinute", 0);
         paramsValue.Add(innerParams);
@@ -455,9 +452,8 @@ public class SonyCameraAPICall : MonoBehaviour
                 JArray result = json.GetValue("result").Value<JArray>();
                 if(onCameraRawResponse != null)
                     onCameraRawResponse.Invoke(json.ToString());
-                // Success here means an empty result array, unlike the methods that check for code
-                // 0.
-                if(result.Count == 0)
+                // Success here means an empty result array or a result code of 0.
+                if(result.Count == 0 || result[0].Value<int>() == 0)
                 {
                      if(onResponse != null)
                         onResponse.Invoke(true);

@@ -7,9 +7,11 @@ using System.Collections;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 public class WebStream : MonoBehaviour {
 	Texture2D tex;
+	Sprite frameSprite;
 	Stream stream;
 	List<Byte> imageBytes;
 	BinaryReader reader;
@@ -24,10 +26,14 @@ public class WebStream : MonoBehaviour {
 		try {
 			Debug.Log("LIVEVIEW URL STREAMING: " + url);
 
-			// A 2x2 placeholder; LoadImage resizes the texture to each decoded frame's dimensions.
-			tex = new Texture2D(2, 2);
+			// A 2x2 placeholder, made once; LoadImage resizes the texture to each decoded frame's
+			// dimensions.
+			if (tex == null)
+				tex = new Texture2D(2, 2);
 			imageBytes = new List<byte>();
 
+			// A failed request must not leave the stream of an earlier call in place.
+			stream = null;
 			var request = WebRequest.Create(url);
 			stream = request.GetResponse().GetResponseStream();
 		} catch (WebException e)
@@ -49,8 +55,11 @@ public class WebStream : MonoBehaviour {
 	}
 
 	public void stopVideo() {
-		StopCoroutine (liveview);
-		stream.Close ();
+		// Both are null when the request of GetVideo failed.
+		if (liveview != null)
+			StopCoroutine (liveview);
+		if (stream != null)
+			stream.Close ();
 	}
 
 	IEnumerator GetFrame(bool isLooping)
@@ -59,10 +68,38 @@ public class WebStream : MonoBehaviour {
 
 		int lastImageByte = 0;
 		int coutLastBayte = 0;
+		// The stream is read in blocks and each byte is paired with the one before it, so a marker
+		// is found at any offset.
+		byte[] block = new byte[4096];
+		int blockLength = 0;
+		int blockIndex = 0;
+		Byte byteData2 = 0;
 		Debug.Log ("LiveViewStart...");
 		while (isLooping) {
-			Byte byteData1 = reader.ReadByte ();
-			Byte byteData2 = reader.ReadByte ();
+			if (blockIndex == blockLength) {
+				// The game goes on while the camera sends the next block.
+				Task<int> read = reader.BaseStream.ReadAsync (block, 0, block.Length);
+				while (!read.IsCompleted) {
+					//connection timeout
+					if ((DateTime.Now - last_fullframe_time).TotalSeconds > 2) {
+						Debug.Log("BLOCCATO");
+						yield return new WaitForSeconds(0.1f);
+					} else {
+						yield return null;
+					}
+				}
+
+				// The camera closed the stream or the connection broke.
+				if (read.IsFaulted || read.Result == 0) {
+					stream.Close ();
+					Debug.Log ("Streaming finish");
+					yield break;
+				}
+				blockLength = read.Result;
+				blockIndex = 0;
+			}
+			Byte byteData1 = byteData2;
+			byteData2 = block [blockIndex++];
 
 			if (!isLoadStart) {
 				// Bytes before a 0xFF 0xD8 start marker are dropped until a frame begins.
@@ -72,7 +109,6 @@ public class WebStream : MonoBehaviour {
 					isLoadStart = true;
 				}
 			} else {
-				imageBytes.Add (byteData1);
 				imageBytes.Add (byteData2);
 
 				if (byteData1 == 0xFF && byteData2 == 0xD9) {
@@ -80,7 +116,10 @@ public class WebStream : MonoBehaviour {
 					last_fullframe_time = DateTime.Now;
 
 					tex.LoadImage(imageBytes.ToArray());
-					frameVideo.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), Vector2.zero);
+					// The previous frame's sprite is destroyed as the new one replaces it.
+					Destroy(frameSprite);
+					frameSprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), Vector2.zero);
+					frameVideo.sprite = frameSprite;
 
 					// Counts consecutive frames with the same byte length; 30 in a row ends the
 					// stream below.
@@ -106,12 +145,6 @@ public class WebStream : MonoBehaviour {
 				stream.Close ();
 				Debug.Log ("Streaming finish");
 				yield break;
-			}
-
-			//connection timeout
-			if ((DateTime.Now - last_fullframe_time).TotalSeconds > 2) {
-				Debug.Log("BLOCCATO");
-				yield return new WaitForSeconds(0.1f);
 			}
 		}
 	}

@@ -25,8 +25,8 @@ namespace Hosts
         static readonly List<Item> items = new List<Item>();
         static readonly object gate = new object();
         static string baseUrl, shootMode = "still", function = "Remote Shooting";
-        static int intervalSec = 5;
-        static bool intervalRec, movieRec;
+        static int intervalSec = 5, stallSec;
+        static bool intervalRec, movieRec, odd, zero;
         static DateTime nextShot, movieStart;
         static readonly string[] camApi = ("startLiveview stopLiveview setCurrentTime getMethodTypes setShootMode getCameraFunction setCameraFunction actTakePicture "
             + "awaitTakePicture startMovieRec stopMovieRec startIntervalStillRec stopIntervalStillRec setIntervalTime getEvent").Split(' ');
@@ -39,7 +39,10 @@ namespace Hosts
             for (int i = 0; i < args.Length; i++)
                 if (args[i] == "--port" && i + 1 < args.Length) port = int.Parse(args[++i]);
                 else if (args[i] == "--seed") seed = true;
-                else { Console.Error.WriteLine("usage: camera [--port N] [--seed]"); return 2; }
+                else if (args[i] == "--odd") odd = true;
+                else if (args[i] == "--zero") zero = true;
+                else if (args[i] == "--stall" && i + 1 < args.Length) stallSec = int.Parse(args[++i]);
+                else { Console.Error.WriteLine("usage: camera [--port N] [--seed] [--odd] [--zero] [--stall S]"); return 2; }
             baseUrl = "http://127.0.0.1:" + port;
             if (seed)
             {
@@ -139,7 +142,7 @@ namespace Hosts
                         case "actTakePicture": result = new JArray((object)new JArray(baseUrl + "/contents/" + Add("still", DateTime.Now).Name)); break;
                         case "awaitTakePicture": result = new JArray((object)new JArray(items.Where(x => x.Kind == "still").Select(x => baseUrl + "/contents/" + x.Name).TakeLast(1))); break;
                         case "setIntervalTime":
-                            if (p.FirstOrDefault() is JObject o && int.TryParse((string)o["intervalTimeSec"], out int sec) && sec > 0) { intervalSec = sec; result = new JArray(); }
+                            if (p.FirstOrDefault() is JObject o && int.TryParse((string)o["intervalTimeSec"], out int sec) && sec > 0) { intervalSec = sec; result = zero ? new JArray(0) : new JArray(); }
                             else Err(3, "Illegal Argument");
                             break;
                         case "startIntervalStillRec":
@@ -205,8 +208,9 @@ namespace Hosts
             };
         }
 
-        // MJPEG: each JPEG starts and ends at an even offset (WebStream reads two bytes at a time) and differs in length
-        // from the one before. The live view runs until the client leaves; a movie's playback shows 60 moving frames,
+        // MJPEG: each JPEG starts and ends at an even offset (--odd: one byte before the first part puts them at odd
+        // ones) and differs in length from the one before. The live view runs until the client leaves (--stall S: its
+        // 10th frame stops halfway for S seconds, as over a weak link); a movie's playback shows 60 moving frames,
         // then repeats its last frame 31 times, which ends WebStream's loop.
         static void Stream(HttpListenerResponse res, Item movie)
         {
@@ -218,6 +222,7 @@ namespace Hosts
             byte[] f = null;
             try
             {
+                if (odd) o.WriteByte(10);
                 for (; movie == null || i < 92; i++)
                 {
                     if (movie == null || i <= 60) f = Even(Jpeg(160 + i % 5 * 16, 120, Colour(movie?.Id ?? i / 25), i * 6 % 160), ref last);
@@ -225,7 +230,9 @@ namespace Hosts
                     if (h.Length % 2 == 1) h = h.Insert(h.Length - 4, " ");
                     var hb = Encoding.ASCII.GetBytes(h);
                     o.Write(hb, 0, hb.Length);
-                    o.Write(f, 0, f.Length);
+                    int part = movie == null && i == 10 && stallSec > 0 ? f.Length / 2 : f.Length;
+                    o.Write(f, 0, part);
+                    if (part < f.Length) { o.Flush(); Console.WriteLine("camera: live view stalls"); Thread.Sleep(stallSec * 1000); o.Write(f, part, f.Length - part); }
                     o.Write(new byte[] { 13, 10 }, 0, 2);
                     o.Flush();
                     Thread.Sleep(40);

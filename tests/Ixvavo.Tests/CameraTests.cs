@@ -1,6 +1,7 @@
-// The external Sony camera through the scene: live view, interval recording, a camera that does not
-// answer, and the gallery, against the camera stand-in.
+// The external Sony camera through the scene: live view (also one that stalls or ends), interval recording,
+// a camera that does not answer, and the gallery, against the camera stand-in.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,6 +15,16 @@ public class CameraTests
     static int Count(string text, string part) => text.Split(part).Length - 1;
 
     static Image Img(string path) => GameObject.Find(path).GetComponent<Image>();
+
+    // The tablet's log (stderr) while a test runs.
+    sealed class Log : IDisposable
+    {
+        readonly TextWriter old = Console.Error, sync;
+        readonly StringWriter text = new StringWriter();
+        public Log() { sync = TextWriter.Synchronized(text); Console.SetError(sync); }
+        public override string ToString() { lock (sync) return text.ToString(); }
+        public void Dispose() => Console.SetError(old);
+    }
 
     // A tablet whose cloud stand-in runs and whose camera is at cameraPort; booted with the board
     // skipped, then Other, External Camera.
@@ -32,7 +43,7 @@ public class CameraTests
     public void LiveViewShowsFramesInThePanelAndStopAndBackEndIt()
     {
         int port = Sim.FreePort();
-        using var camera = new Host("camera", "--port", port.ToString());
+        using var camera = new Host("camera", "--port", port.ToString(), "--odd");
         using var sim = Open(port);
         var image = Img(Panel + "/LiveView");
         sim.Press("return");
@@ -40,6 +51,7 @@ public class CameraTests
         Assert.True(sim.Until(() => image.sprite != null && image.sprite.texture.width >= 160), camera.Output);
         var first = image.sprite;
         Assert.True(sim.Until(() => image.sprite != first, 5), "frames stop after the first");
+        Assert.True(first == null, "the first frame's sprite is not destroyed");
 
         sim.Press("return");
         Assert.True(sim.Until(() => Count(sim.Screen, Idle) == 2), sim.Screen);
@@ -59,16 +71,40 @@ public class CameraTests
     }
 
     [Fact]
+    public void TheGameRunsOnWhileTheLiveViewStallsAndTheStreamEndsWhenTheCameraGoesOff()
+    {
+        int port = Sim.FreePort();
+        using var log = new Log();
+        using var camera = new Host("camera", "--port", port.ToString(), "--stall", "3");
+        using var sim = Open(port);
+        var image = Img(Panel + "/LiveView");
+        sim.Press("return");
+        // The longest frame from the start of the live view until its stall is over.
+        DateTime last = DateTime.Now;
+        double longest = 0;
+        bool Stalled() { longest = Math.Max(longest, (DateTime.Now - last).TotalSeconds); last = DateTime.Now; return camera.Output.Contains("live view stalls"); }
+        Assert.True(sim.Until(Stalled), camera.Output);
+        sim.Until(() => !Stalled(), 3);
+        Assert.True(longest < 1.5, "a frame took " + longest + " s");
+        var stalled = image.sprite;
+        Assert.True(sim.Until(() => image.sprite != stalled, 5), "no frame after the stall");
+
+        camera.Dispose();
+        sim.Until(() => false, 1);
+        Assert.DoesNotContain("WebStream", log.ToString());
+    }
+
+    [Fact]
     public void RecordingSetsIntervalStillModeAndTwoSecondsThenStartsAndStops()
     {
         int port = Sim.FreePort();
-        using var camera = new Host("camera", "--port", port.ToString());
+        using var camera = new Host("camera", "--port", port.ToString(), "--zero");
         using var sim = Open(port);
         sim.Press("up");
         Assert.True(sim.UntilScreen("[buttons] Start Liveview | Stop recording"), sim.Screen);
         string log = camera.Output;
         int mode = log.IndexOf("camera.setShootMode [\"intervalstill\"] -> {\"id\":1,\"result\":[0]}");
-        int interval = log.IndexOf("camera.setIntervalTime [{\"intervalTimeSec\":\"2\"}] -> {\"id\":1,\"result\":[]}");
+        int interval = log.IndexOf("camera.setIntervalTime [{\"intervalTimeSec\":\"2\"}] -> {\"id\":1,\"result\":[0]}");
         int start = log.IndexOf("camera.startIntervalStillRec [] -> {\"id\":1,\"result\":[0]}");
         Assert.True(mode >= 0 && mode < interval && interval < start, log);
         Assert.True(sim.Until(() => Count(camera.Output, "interval still DSC") >= 2, 10), camera.Output);
@@ -99,6 +135,7 @@ public class CameraTests
     public void GalleryListsDatesThenADaysThumbnailsAndOpensAStillAndAMovie()
     {
         int port = Sim.FreePort();
+        using var log = new Log();
         using var camera = new Host("camera", "--port", port.ToString(), "--seed");
         using var sim = Open(port);
         string day = DateTime.Now.Date.AddDays(-1).ToString("yyyy-MM-dd");
@@ -115,8 +152,14 @@ public class CameraTests
         sim.Press("tap " + Gallery + "/Thumbnails/Thumbnail(Clone)");
         Assert.True(sim.Until(() => view.sprite != null && view.sprite.texture.width == 640 && view.sprite.texture.height == 480), camera.Output);
         Assert.Contains("GET /contents/DSC00001.JPG", camera.Output);
+        var photo = view.sprite;
+        var photoTexture = photo.texture;
         sim.Press("tap " + Gallery + "/ContentView/ViewPanel/Close");
         Assert.Null(GameObject.Find(Gallery + "/ContentView/ViewPanel"));
+        sim.Press("tap " + Gallery + "/Thumbnails/Thumbnail(Clone)#2");
+        Assert.True(sim.Until(() => view.sprite != null && view.sprite.texture.width == 640), camera.Output);
+        Assert.True(photo == null && photoTexture == null, "the photo viewed before is kept");
+        sim.Press("tap " + Gallery + "/ContentView/ViewPanel/Close");
 
         sim.Press("tap " + Gallery + "/Thumbnails/Thumbnail(Clone)#3");
         Assert.True(sim.Until(() => camera.Output.Contains("playback of MAH00003.MP4 started")), camera.Output);
@@ -124,5 +167,15 @@ public class CameraTests
         sim.Press("tap " + Gallery + "/ContentView/ViewPanel/Close");
         Assert.True(sim.Until(() => camera.Output.Contains("serviceAv.stopStreaming")), camera.Output);
         Assert.Null(GameObject.Find(Gallery + "/ContentView/ViewPanel"));
+
+        // The camera goes off after its answer to the movie's next playback, before the stream opens.
+        sim.Press("tap " + Gallery + "/Thumbnails/Thumbnail(Clone)#3");
+        Assert.True(sim.Until(() => Count(camera.Output, "setStreamingContent") == 2), camera.Output);
+        sim.Until(() => false, 0.3);
+        camera.Dispose();
+        sim.Until(() => false, 1.5);
+        sim.Press("tap " + Gallery + "/ContentView/ViewPanel/Close");
+        Assert.Null(GameObject.Find(Gallery + "/ContentView/ViewPanel"));
+        Assert.DoesNotContain("WebStream", log.ToString());
     }
 }
