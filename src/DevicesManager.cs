@@ -143,6 +143,8 @@ public partial class DevicesManager : MonoBehaviour, IGameManager
         // A new attempt starts only from OFF, FAILED or SKIPPED. Connecting, GPS fix states and
         // CONNECTED are ignored.
         if (isComputerBoardDisconnected()) {
+            // Set before the thread starts, so a StopComputerBoard right after this clears it.
+            startingComputerBoard = true;
 			new Thread (task_StartComputerBoard).Start ();
         }
         else
@@ -243,8 +245,6 @@ public partial class DevicesManager : MonoBehaviour, IGameManager
 
     void task_StartComputerBoard()
     {
-        startingComputerBoard = true;
-
         try
         {
             ComputerBoardConnectionStatus = COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTING;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using Ixvavo.Core.Helpers.Misc;
 using Ixvavo.Core.Models;
@@ -19,9 +20,10 @@ public class NMEAHelper
             {
                 string[] chunks = gpgga.Split(',');
 
-                double rawLat = double.Parse(chunks[2]);
-                double rawLon = double.Parse(chunks[4]);
-                float altitude = float.Parse(chunks[9]);
+                // NMEA has decimal points, read with the invariant culture whatever the device locale.
+                double rawLat = double.Parse(chunks[2], CultureInfo.InvariantCulture);
+                double rawLon = double.Parse(chunks[4], CultureInfo.InvariantCulture);
+                float altitude = float.Parse(chunks[9], CultureInfo.InvariantCulture);
 
                 // NMEA packs values as ddmm.mmmm. Example: 4530.5 gives 45 + 30.5/60 = 45.508333
                 // degrees.

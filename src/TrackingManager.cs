@@ -244,7 +244,7 @@ public class TrackingManager : MonoBehaviour, IGameManager
 
     /// <summary>
     /// Called once per position query. State carries over between calls. deltaMoved is the VIO
-    /// displacement since the last tracked call. It is added to the acoustic fix when the signal is
+    /// displacement since the last call. It is added to the acoustic fix when the signal is
     /// HIGH or after a reset, and to the previous absolute VIO position otherwise. Example:
     /// acoustic (10,-5,4), last VIO (1,0,1), VIO now (1.5,0,2). deltaMoved is (0.5,0,1) and
     /// absolute is (10.5,-5,5). With a signal present, the average is (10.25,-5,4.5), and y is then
@@ -307,9 +307,10 @@ public class TrackingManager : MonoBehaviour, IGameManager
             //so in case we lost vio tracking
             new_position = computerBoardData.unityPosition;
             // When VIO tracking is lost, the next tracked frame re-anchors to the acoustic fix.
-            // lastVioPosition is zero, so that first delta equals the full VIO position.
+            // lastVioPosition follows the VIO position meanwhile, so that first delta is only the
+            // motion since the last lost frame.
             vioNotReferenced = true;
-            lastVioPosition = Vector3.zero;
+            lastVioPosition = vioPosition;
             lastAbsoluteVioPosition = Vector3.zero;
         }
 

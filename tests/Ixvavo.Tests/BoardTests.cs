@@ -1,6 +1,12 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Ixvavo.Core.Controllers.Standard;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -10,15 +16,29 @@ public sealed class BoardTests : IDisposable
 {
     Sim sim;
 
-    public void Dispose() => sim?.Dispose();
+    static readonly CultureInfo Comma = new CultureInfo("it-IT");
+    readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
-    /// <summary>The cloud, the board type (and its board stand-in if board), and the boot up to the board connection (first site, first plan).</summary>
+    public void Dispose()
+    {
+        sim?.Dispose();
+        CultureInfo.DefaultThreadCurrentCulture = null;
+        CultureInfo.CurrentCulture = culture;
+    }
+
+    /// <summary>The cloud, the board type (and its board stand-in if board), and the boot up to the board connection (first site, first plan).
+    /// The board's threads start in a decimal-comma locale; the main thread keeps the invariant culture ProjectManager gives it.</summary>
     void Boot(BoardType type, bool board = true)
     {
         sim = new Sim(s => s.computerBoardType = type).WithCloud();
         if (board) sim.WithBoard();
-        sim.Boot().Press("return");
+        sim.Boot();
+        var main = CultureInfo.CurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = Comma;
+        sim.Press("return");
         Assert.True(sim.UntilScreen($"Computer Board [{type}] [127.0.0.1:{sim.Settings.computerBoardTcpPort}]", 40), sim.Screen);
+        CultureInfo.DefaultThreadCurrentCulture = null;
+        CultureInfo.CurrentCulture = main;
     }
 
     static Vector3 Diver => Managers.environmentManager.diver.transform.position;
@@ -136,5 +156,83 @@ public sealed class BoardTests : IDisposable
         sim.Board.Send("back");
         Assert.True(sim.Until(() => wsense.computerBoardstatus == Ixvavo.Core.Enums.COMPUTERBOARD_STATUS.ON, 15), sim.Screen);
         Assert.True(sim.Until(() => Sim.Near(Diver, new Vector3(0, -6, 0))), Diver + "\n" + sim.Board.Output);
+    }
+
+    [Theory]
+    [InlineData(BoardType.SEATRAC)]
+    [InlineData(BoardType.SEAMODEM)]
+    [InlineData(BoardType.WSENSE)]
+    public void BoardThatClosesItsConnectionTurnsOffAndOnAgainOnceItRunsAgain(BoardType type)
+    {
+        Boot(type);
+        StartNavigation();
+        var board = Managers.deviceManager.computerBoard;
+        sim.Board.Dispose(); // the board goes away: its connection closes
+        Assert.True(sim.Until(() => board.computerBoardstatus == Ixvavo.Core.Enums.COMPUTERBOARD_STATUS.OFF, 15), sim.Screen);
+        sim.WithBoard();
+        Assert.True(sim.Until(() => board.computerBoardstatus == Ixvavo.Core.Enums.COMPUTERBOARD_STATUS.ON, 15), sim.Screen);
+        sim.Board.Send("12.5 -3.2 8");
+        Assert.True(sim.Until(() => Sim.Near(Diver, new Vector3(-3.2f, -8, 12.5f))), Diver + "\n" + sim.Screen);
+    }
+
+    [Fact]
+    public void SeatracMessagesAreCutAtTheirNewlinesWhateverTheReads()
+    {
+        sim = new Sim(s => s.computerBoardType = BoardType.SEATRAC).WithCloud();
+        var listener = new TcpListener(IPAddress.Loopback, sim.Settings.computerBoardTcpPort); // the board, written to by hand
+        listener.Start();
+        sim.Boot().Press("return");
+        StartNavigation();
+        using var board = listener.AcceptTcpClient();
+        listener.Stop();
+        void Write(string text) => board.GetStream().Write(Encoding.ASCII.GetBytes(text));
+
+        Write("ned:1#2#3\nned:4#5#6\n"); // two messages in one write
+        Assert.True(sim.Until(() => Sim.Near(Diver, new Vector3(5, -6, 4))), Diver.ToString());
+        Write("ned:7#8"); // one message in two writes
+        Thread.Sleep(300);
+        Write("#9\n");
+        Assert.True(sim.Until(() => Sim.Near(Diver, new Vector3(8, -9, 7))), Diver.ToString());
+    }
+
+    [Fact]
+    public void RangesPanelRebuildsItsRowsOnceASecondWhateverTheStatusEvents()
+    {
+        Boot(BoardType.SEAMODEM);
+        StartNavigation();
+        sim.Board.Send("12.5 -3.2 8");
+        var rows = GameObject.Find("Canvas/RangesPanel/Rows").transform;
+        Assert.True(sim.Until(() => rows.childCount == 4), sim.Screen);
+        for (int i = 0; i < 3; i++) // the status event again, a quarter second apart
+        {
+            EventManager.TriggerEvent(Event.COMPUTER_BOARD_CONNECTION_STATUS_CHANGED);
+            sim.Until(() => false, 0.25);
+        }
+        int rebuilds = 0;
+        var row = rows.GetChild(0);
+        sim.Until(() => { if (rows.GetChild(0) != row) { rebuilds++; row = rows.GetChild(0); } return false; }, 2.5);
+        Assert.InRange(rebuilds, 1, 3);
+        Assert.Equal(4, rows.childCount);
+    }
+
+    [Fact]
+    public void ClockRestartedWithinASecondCountsOnceASecond()
+    {
+        var clock = new ClockTimerController();
+        clock.startTimer();
+        Thread.Sleep(200);
+        clock.stopTimer();
+        clock.startTimer(); // the first thread still asleep
+        Thread.Sleep(2500);
+        Assert.InRange(clock.getTotalSeconds(), 2, 3);
+        clock.stopTimer();
+    }
+
+    [Fact]
+    public void NmeaReadsItsDotDecimalsInADecimalCommaLocale()
+    {
+        CultureInfo.CurrentCulture = Comma;
+        var gps = NMEAHelper.getGPSFrom_GPGGA("$GPGGA,123519,4530.5,N,00912.6,E,1,08,0.9,545.4,M,46.9,M,,*47", NMEAHelper.NMEA_GPGGA_FORMATS.GPGGA_FORMAT1);
+        Assert.Equal(new[] { 45.50833, 9.21, 545.4 }, new[] { Math.Round(gps.latitude, 5), Math.Round(gps.longitude, 5), Math.Round(gps.altitude, 1) });
     }
 }

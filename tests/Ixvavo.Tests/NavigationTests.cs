@@ -152,6 +152,14 @@ public sealed class NavigationTests : IDisposable
         Assert.True(sim.UntilScreen("VIO Tracking | NED: N=-1.00 E=2.00 D=-0.00"));
         sim.Keys("down", "| Hybrid | Present |");
         Assert.True(sim.UntilScreen("Hybrid Tracking | NED: N=9.00 E=6.00 D=3.00"));
+        // VIO tracking lost, then regained still 2.2 m from its origin: the hybrid snaps back to the fix.
+        var session = GameObject.Find("ARCoreDevice").GetComponent<GoogleARCore.ARCoreSession>();
+        session.enabled = false;
+        Assert.True(sim.UntilScreen("Hybrid Tracking | NED: N=10.00 E=4.00 D=3.00"));
+        session.enabled = true;
+        Assert.True(sim.Until(() => tracking.vioController.isTracking()));
+        sim.Until(() => false, 0.2);
+        Assert.True(Sim.Near(tracking.getHybridPosition(), new Vector3(4, -3, 10), 0.01f), tracking.getHybridPosition().ToString());
         sim.Keys("down", "| Acoustic | Present |");
 
         // Calibrating again facing north, the readings on both sides of 0/360 give north: the pose is not turned.

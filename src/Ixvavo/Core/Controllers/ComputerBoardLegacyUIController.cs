@@ -52,11 +52,13 @@ namespace Ixvavo.Core.Controllers
             switch (Managers.deviceManager.ComputerBoardConnectionStatus)
             {
                 case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_OFF:
+                    messageText.gameObject.SetActive(true);
+                    dataWidget.SetActive(false);
                     messageText.text            = "Ixvavo Board\nNot Connected.";
                     break;
                 case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTING:
-                    // Connecting swaps the data widget for the message text. Connected swaps them
-                    // back.
+                    // Connecting, off and failed swap the data widget for the message text.
+                    // Connected swaps them back.
                     messageText.gameObject.SetActive(true);
                     dataWidget.SetActive(false);
                     messageText.text            = "Ixvavo Board\nConnecting...";
@@ -68,6 +70,8 @@ namespace Ixvavo.Core.Controllers
                     computerBoard = Managers.deviceManager.computerBoard;
                     break;
                 case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTION_FAILED:
+                    messageText.gameObject.SetActive(true);
+                    dataWidget.SetActive(false);
                     messageText.text            = "Ixvavo Board\nConnection failed!";
                     break;
                 case DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.SEAMODEM_GPS_FIXING:

@@ -31,6 +31,15 @@ namespace Ixvavo.Core.Controllers
                 this.hybrid_strategy_1 = Vector3.zero;
                 this.hybrid_strategy_2 = Vector3.zero;
             }
+
+            public HybridDataTracking(HybridDataTracking s)
+            {
+                divyboard_data_tracking = s.divyboard_data_tracking;
+                isNewIxvavoBoardPacket = s.isNewIxvavoBoardPacket;
+                arkit_data_tracking = s.arkit_data_tracking;
+                this.hybrid_strategy_1 = s.hybrid_strategy_1;
+                this.hybrid_strategy_2 = s.hybrid_strategy_2;
+            }
         }
 
         /// <summary>
@@ -160,13 +169,14 @@ namespace Ixvavo.Core.Controllers
         }
 
         /// <summary>
-        /// Gets the hybride data tracking
+        /// Gets the hybride data tracking: a copy taken under the lock, which the worker's later
+        /// updates leave as it is.
         /// </summary>
         /// <returns> HybridDataTracking </returns>
         public static HybridDataTracking getHybridDataTracking()
         {
             HybridTrackingController.mut.WaitOne();
-            HybridDataTracking data = HybridTrackingController.hybrid_data_tracking;
+            HybridDataTracking data = new HybridDataTracking(HybridTrackingController.hybrid_data_tracking);
             HybridTrackingController.mut.ReleaseMutex();
             return data;
         }

@@ -40,11 +40,12 @@ namespace Ixvavo.Core.Controllers
 
         private void onComputerBoardConnectionStatusChanged()
         {
+            // Each status ends the running updateRanges loop, and CONNECTED starts a single new one.
+            StopAllCoroutines();
             if (Managers.deviceManager.ComputerBoardConnectionStatus == DevicesManager.COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTED)
             {
                 setRangesPanelVisible(true);
                 computerBoard = Managers.deviceManager.computerBoard;
-                // Every CONNECTED status starts another updateRanges loop.
                 StartCoroutine(updateRanges());
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -180,7 +181,19 @@ namespace Ixvavo.Core.Models
             IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, udp_port);
 
             EndPoint seaModemEndpoint = (EndPoint)endPoint;
-            udp_trackingMessageSocket.Bind(seaModemEndpoint);
+            try
+            {
+                udp_trackingMessageSocket.Bind(seaModemEndpoint);
+            }
+            catch (Exception e)
+            {
+                // The port is taken: the station is turned off, so the keep-alive tries again.
+                DebugLogHelper.printLog("[IXVAVO-GARBERO]", "Cannot listen on the docking station port, WHAT: " + e, DebugLogHelper.LOG_TYPE.ERROR);
+                turnOFF();
+                return;
+            }
+            // A disconnect that came before this socket existed could not close it.
+            if (connection_status != CONNECTION_STATUS.CONNECTED) udp_trackingMessageSocket.Close();
 
             while (connection_status == CONNECTION_STATUS.CONNECTED)
             {
@@ -217,12 +230,12 @@ namespace Ixvavo.Core.Models
                     Debug.Log("ALTITUDE: " + gprmc_sentance[6]);
                     Debug.Log("WATERTEMP: " + gprmc_sentance[14]);
 
-                    // double.Parse and float.Parse use the current culture, so the decimal
-                    // separator must match it.
-                    double latitude = double.Parse(gprmc_sentance[2]);
-                    double longitude = double.Parse(gprmc_sentance[4]);
-                    float altitude = float.Parse(gprmc_sentance[6]);
-                    float watertemp = float.Parse(gprmc_sentance[14]);
+                    // The sentence has decimal points, so it is read with the invariant culture
+                    // whatever the device locale.
+                    double latitude = double.Parse(gprmc_sentance[2], CultureInfo.InvariantCulture);
+                    double longitude = double.Parse(gprmc_sentance[4], CultureInfo.InvariantCulture);
+                    float altitude = float.Parse(gprmc_sentance[6], CultureInfo.InvariantCulture);
+                    float watertemp = float.Parse(gprmc_sentance[14], CultureInfo.InvariantCulture);
 
                     GPSCoordinate coordinate = new GPSCoordinate(latitude, longitude, altitude);
                     diverPosition = GeoConverterHelper.gps2unity(coordinate, ref Managers.environmentManager.worldUnityReferencePoint);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Sockets;
 using System.Net;
 using UnityEngine;
@@ -163,28 +164,29 @@ namespace Ixvavo.Core.Models
         {
 
             byte[] receive_byte_array = new Byte[1024];
+            // The text after the last newline read so far: the start of a message still to come.
+            String pending = "";
             while (this.connection_status == CONNECTION_STATUS.CONNECTED)
             {
                 try
                 {
                     
                     // A single read can hold a partial message or several messages, because TCP
-                    // does not keep message boundaries.
+                    // does not keep message boundaries, so the messages are cut at each newline.
                     int count = tcp_commandMessageSocket.GetStream().Read(receive_byte_array, 0, 1024);
 
-                    // A return of 0 means the peer closed the connection. The loop keeps trying
-                    // until the status changes.
+                    // A return of 0 means the peer closed the connection. The board is turned off,
+                    // so the keep-alive connects it again.
                     if (count <= 0)
                     {
-                        continue;
+                        turnOFF();
+                        break;
                     }
 
-                    // The whole buffer is decoded, including bytes left over from earlier reads,
-                    // so the Substring to count is needed to drop them.
-                    String message = System.Text.Encoding.ASCII.GetString(receive_byte_array);
-                    message = message.Substring(0, count);
-                    message = message.Trim();
-                    this.handleTCPMessage(message);
+                    String[] messages = (pending + System.Text.Encoding.ASCII.GetString(receive_byte_array, 0, count)).Split('\n');
+                    pending = messages[messages.Length - 1];
+                    for (int i = 0; i < messages.Length - 1; i++)
+                        this.handleTCPMessage(messages[i].Trim());
                 }
                 catch (Exception)
                 {
@@ -256,11 +258,11 @@ namespace Ixvavo.Core.Models
                 {
                     Debug.Log("ricevuto seatrac: " + data);
 
-                    // float.Parse uses the current culture, so a decimal comma locale changes how
-                    // these values are read.
-                    float space_north = float.Parse(data.Split('#')[0]);
-                    float space_east = float.Parse(data.Split('#')[1]);
-                    float space_depth = float.Parse(data.Split('#')[2]);
+                    // The board sends decimal points, so the values are read with the invariant
+                    // culture whatever the device locale.
+                    float space_north = float.Parse(data.Split('#')[0], CultureInfo.InvariantCulture);
+                    float space_east = float.Parse(data.Split('#')[1], CultureInfo.InvariantCulture);
+                    float space_depth = float.Parse(data.Split('#')[2], CultureInfo.InvariantCulture);
 
                     mutex.WaitOne();
                     current_divyboard_data_tracking.timestamp = DateTime.Now;

@@ -1,6 +1,7 @@
 using Ixvavo.Core.Helpers.Network;
 using Ixvavo.Core.Helpers.SRT;
 using System;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -148,6 +149,8 @@ namespace Ixvavo.Core.Models
                         Thread.Sleep(1000);
                     }
 
+                    // The wait also ends when the modem closes the connection: that is no fix.
+                    if (connection_status != CONNECTION_STATUS.CONNECTED) return false;
                     onBootProgressStatus("gps_fixed");
                 }
 
@@ -222,9 +225,13 @@ namespace Ixvavo.Core.Models
                 try
                 {
                     int MessageSize = tcp_commandMessageSocket.GetStream().Read(receiveBuffer, 0, 1024);
-                    // A read of 0 means the peer closed the stream. It loops again at once while
-                    // the status is still CONNECTED.
-                    if (MessageSize <= 0) continue;
+                    // A read of 0 means the peer closed the stream. The modem is turned off, so
+                    // the keep-alive connects it again.
+                    if (MessageSize <= 0)
+                    {
+                        turnOFF();
+                        break;
+                    }
 
                     // The whole buffer is decoded and then cut to the bytes read, so leftovers
                     // from earlier reads are discarded.
@@ -310,52 +317,57 @@ namespace Ixvavo.Core.Models
                     if (String.IsNullOrEmpty(messages[i])){ continue; }
 
                     // A record has 9 '#'-separated fields: x, y, z, four ranges, water temperature
-                    // and battery. Example: "1#2#3#-1#5#6#7#18.5#80!".
+                    // and battery. Example: "1#2#3#-1#5#6#7#18.5#80!". Its decimal points are read
+                    // with the invariant culture whatever the device locale.
                     string[] inMessage = messages[i].Split('#');
-                    float x = float.Parse(inMessage[0]);
-                    float y = float.Parse(inMessage[1]);
-                    float z = float.Parse(inMessage[2]);
-                    float range1 = float.Parse(inMessage[3]);
-                    float range2 = float.Parse(inMessage[4]);
-                    float range3 = float.Parse(inMessage[5]);
-                    float range4 = float.Parse(inMessage[6]);
-                    float wt = float.Parse(inMessage[7]);
+                    float x = float.Parse(inMessage[0], CultureInfo.InvariantCulture);
+                    float y = float.Parse(inMessage[1], CultureInfo.InvariantCulture);
+                    float z = float.Parse(inMessage[2], CultureInfo.InvariantCulture);
+                    float range1 = float.Parse(inMessage[3], CultureInfo.InvariantCulture);
+                    float range2 = float.Parse(inMessage[4], CultureInfo.InvariantCulture);
+                    float range3 = float.Parse(inMessage[5], CultureInfo.InvariantCulture);
+                    float range4 = float.Parse(inMessage[6], CultureInfo.InvariantCulture);
+                    float wt = float.Parse(inMessage[7], CultureInfo.InvariantCulture);
                     int battery = int.Parse(inMessage[8]);
 
                     DateTime curTime = DateTime.Now;
 
                     // Applico queste modifiche in maniera thread safe.
                     mutex.WaitOne();
+                    try
+                    {
+                        computerBoardData.timestamp = curTime;
+                        computerBoardData.waterTemperature = wt;
+                        computerBoardData.batteryLevel = battery;
+                        computerBoardData.acousticSignalQuality = checkAcousticQualitySignal(range1, range2, range3, range4);
 
-                    computerBoardData.timestamp = curTime;
-                    computerBoardData.waterTemperature = wt;
-                    computerBoardData.batteryLevel = battery;
-                    computerBoardData.acousticSignalQuality = checkAcousticQualitySignal(range1, range2, range3, range4);
+                        // Salvo i range
+                        Range r1 = new Range(curTime, "1", range1);
+                        computerBoardData.AddRange(r1);
+                        Range r2 = new Range(curTime, "2", range2);
+                        computerBoardData.AddRange(r2);
+                        Range r3 = new Range(curTime, "3", range3);
+                        computerBoardData.AddRange(r3);
+                        Range r4 = new Range(curTime, "4", range4);
+                        computerBoardData.AddRange(r4);
 
-                    // Salvo i range
-                    Range r1 = new Range(curTime, "1", range1);
-                    computerBoardData.AddRange(r1);
-                    Range r2 = new Range(curTime, "2", range2);
-                    computerBoardData.AddRange(r2);
-                    Range r3 = new Range(curTime, "3", range3);
-                    computerBoardData.AddRange(r3);
-                    Range r4 = new Range(curTime, "4", range4);
-                    computerBoardData.AddRange(r4);
+                        // The NED position is turned into scene axes and then shifted by the project's
+                        // acoustic reference point.
+                        computerBoardData.unityPosition = GeoConverterHelper.ned2unity(new Vector3(x, y, z), Vector3.zero);
+                        computerBoardData.unityPosition += Managers.projectManager.AcousticReferencePoint;
 
-                    // The NED position is turned into scene axes and then shifted by the project's
-                    // acoustic reference point.
-                    computerBoardData.unityPosition = GeoConverterHelper.ned2unity(new Vector3(x, y, z), Vector3.zero);
-                    computerBoardData.unityPosition += Managers.projectManager.AcousticReferencePoint;
+                        // GPS coordinates are filled in only when a world reference point exists;
+                        // otherwise the previous value stays.
+                        if (Managers.environmentManager.worldUnityReferencePoint.world_reference_point != null)
+                            computerBoardData.gpsCoordinate = GeoConverterHelper.unity2gps(computerBoardData.unityPosition, Managers.environmentManager.worldUnityReferencePoint);
 
-                    // GPS coordinates are filled in only when a world reference point exists;
-                    // otherwise the previous value stays.
-                    if (Managers.environmentManager.worldUnityReferencePoint.world_reference_point != null)
-                        computerBoardData.gpsCoordinate = GeoConverterHelper.unity2gps(computerBoardData.unityPosition, Managers.environmentManager.worldUnityReferencePoint);
-
-                    diverPosition = computerBoardData.unityPosition;
-
-                    // Release the mutex.
-                    mutex.ReleaseMutex();
+                        diverPosition = computerBoardData.unityPosition;
+                    }
+                    finally
+                    {
+                        // Release the mutex, also when a step above throws.
+                        mutex.ReleaseMutex();
+                    }
                 }
 
             }

@@ -3,6 +3,7 @@ using Ixvavo.Core.Helpers.Network;
 using Ixvavo.Core.Helpers.SRT;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -103,7 +104,7 @@ namespace Ixvavo.Core.Models
                 try
                 {
                     // ReadLines disposes its reader when the stream ends, which also closes the
-                    // network stream, so the loop exits or keeps hitting errors after that.
+                    // network stream.
                     foreach (string message in ReadLines(tcpSocket.GetStream(), Encoding.ASCII))
                     {
                         handleTCPMessage(message);
@@ -113,6 +114,9 @@ namespace Ixvavo.Core.Models
                 {
                     Debug.Log("Error in the communication with the TCP socket. " + e.Message);
                 }
+                // The stream is closed now, so no later pass could read it: the thread stops, and
+                // the connection checker's next probe fails and turns the board off.
+                break;
             }
 
             Debug.Log("TCP THREAD STOPPED");
@@ -141,7 +145,10 @@ namespace Ixvavo.Core.Models
                 }
                 catch (Exception e)
                 {
+                    // The probe cannot be written once the connection is gone: the board is
+                    // turned off, as when it stops answering.
                     Debug.Log("Exception in Thread ConnectionChecker: " + e.Message);
+                    turnOFF();
                 }
             }
             Debug.Log("ConnectionChecker thread STOPPED!");
@@ -172,17 +179,24 @@ namespace Ixvavo.Core.Models
                             connectionAlive = true;
 
                             // Altitude is negated before building the GPS coordinate.
-                            GPSCoordinate position = new GPSCoordinate(Double.Parse(latitude), Double.Parse(longitude), -Double.Parse(altitude));
+                            // The board sends decimal points, read with the invariant culture.
+                            GPSCoordinate position = new GPSCoordinate(Double.Parse(latitude, CultureInfo.InvariantCulture), Double.Parse(longitude, CultureInfo.InvariantCulture), -Double.Parse(altitude, CultureInfo.InvariantCulture));
                             Vector3 unityPosition = GeoConverterHelper.gps2unity(position, ref Managers.environmentManager.worldUnityReferencePoint);
 
                             // Applico queste modifiche in maniera thread safe.
                             mutex.WaitOne();
-                            computerBoardData.timestamp = epochToLocalDateTime(long.Parse(timestamp));
-                            computerBoardData.gpsCoordinate = position;
-                            computerBoardData.unityPosition = unityPosition;
-                            diverPosition = unityPosition;
-                            // Release the mutex.
-                            mutex.ReleaseMutex();
+                            try
+                            {
+                                computerBoardData.timestamp = epochToLocalDateTime(long.Parse(timestamp));
+                                computerBoardData.gpsCoordinate = position;
+                                computerBoardData.unityPosition = unityPosition;
+                                diverPosition = unityPosition;
+                            }
+                            finally
+                            {
+                                // Release the mutex, also when the timestamp does not parse.
+                                mutex.ReleaseMutex();
+                            }
                             break;
 
                         case "RANGE":
@@ -193,10 +207,16 @@ namespace Ixvavo.Core.Models
 
                             // Applico queste modifiche in maniera thread safe.
                             mutex.WaitOne();
-                            Range rangeEvent = new Range(epochToLocalDateTime(long.Parse(timestamp)), nodeid, float.Parse(range));
-                            computerBoardData.AddRange(rangeEvent);
-                            // Release the mutex.
-                            mutex.ReleaseMutex();
+                            try
+                            {
+                                Range rangeEvent = new Range(epochToLocalDateTime(long.Parse(timestamp)), nodeid, float.Parse(range, CultureInfo.InvariantCulture));
+                                computerBoardData.AddRange(rangeEvent);
+                            }
+                            finally
+                            {
+                                // Release the mutex, also when the timestamp or the range does not parse.
+                                mutex.ReleaseMutex();
+                            }
                             
                             break;
 

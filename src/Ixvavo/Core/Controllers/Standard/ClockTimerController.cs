@@ -10,6 +10,10 @@ namespace Ixvavo.Core.Controllers.Standard
         public int minutes = 0;
         public int seconds = 0;
         public bool clockTimerActive = false;
+        /// <summary>
+        /// The thread of the latest startTimer; an older one still asleep stops when it wakes.
+        /// </summary>
+        private Thread timerThread;
 
         public void startTimer()
         {
@@ -18,8 +22,8 @@ namespace Ixvavo.Core.Controllers.Standard
             {
                 this.clockTimerActive = true;
 
-                Thread thread = new Thread(new ThreadStart(task_timer));
-                thread.Start();
+                timerThread = new Thread(new ThreadStart(task_timer));
+                timerThread.Start();
             }
         }
 
@@ -33,22 +37,26 @@ namespace Ixvavo.Core.Controllers.Standard
 
         public int getTotalSeconds()
         {
-            return this.minutes * 60 + this.seconds;
+            // Under the same lock as the tick, so a minute rollover is never read half done.
+            lock (this) return this.minutes * 60 + this.seconds;
         }
 
         private void task_timer()
         {
-            while (this.clockTimerActive)
+            while (this.clockTimerActive && timerThread == Thread.CurrentThread)
             {
                 // For example, 2:59 becomes 3:00.
-                if (this.seconds + 1 == 60)
+                lock (this)
                 {
-                    this.seconds = 0;
-                    this.minutes++;
-                }
-                else
-                {
-                    this.seconds++;
+                    if (this.seconds + 1 == 60)
+                    {
+                        this.seconds = 0;
+                        this.minutes++;
+                    }
+                    else
+                    {
+                        this.seconds++;
+                    }
                 }
 
                 // The first increment happens before the first sleep, so the count reads 0:01
