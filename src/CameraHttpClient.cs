@@ -44,7 +44,6 @@ public class CameraHttpClient : MonoBehaviour
         // Encoded as ASCII, so any non-ASCII character in the request becomes '?'.
         byte[] postBytes = Encoding.ASCII.GetBytes(postData.ToCharArray());
         WWW myWww = new WWW(cameraUrlRequest, postBytes, header);
-        float elapsedTime = 0.0f;
        
         // There is no timeout; the loop waits until WWW finishes or fails.
         while (!myWww.isDone)

@@ -24,10 +24,6 @@ public class ColorThemeController: MonoBehaviour
                 graphic.color = Managers.projectManager.lighterColor;
                 break;
         }
-
-        if (graphic.GetType() == typeof(Text)){
-            Text textGraphic = (Text) graphic;
-        }
     }
 
     private bool isAnException()

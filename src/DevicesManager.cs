@@ -258,9 +258,7 @@ public partial class DevicesManager : MonoBehaviour, IGameManager
             if (startingComputerBoard)
             {
                 ComputerBoardConnectionStatus = result ? COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTED : COMPUTER_BOARD_CONNECTION_STATUS.COMPUTER_BOARD_CONNECTION_FAILED;
-                var status = result ? " Computer Board Connected!" : "Computer Board NOT conneted";
-
-                Debug.Log(status);
+                Debug.Log(result ? " Computer Board Connected!" : "Computer Board NOT conneted");
             }
             
         }

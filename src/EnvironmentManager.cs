@@ -166,7 +166,6 @@ public partial class EnvironmentManager : MonoBehaviour, IGameManager
     private IEnumerator coroutine_basemapsInstantiation_old(int currentIndex)
     {
         DiveProfile selectedDiveProfile = Managers.projectManager.selectedDiveProfile;
-        int count = selectedDiveProfile.contents3D.Count;
 
         Debug.Log("coroutine_basemapsInstantiation Count: " + selectedDiveProfile.contents3D.Count);
 
@@ -232,7 +231,6 @@ public partial class EnvironmentManager : MonoBehaviour, IGameManager
                                     SRTransformerHelper.rotate3DObjectUsingRotationMatrix(basemapGameObject, rotationMatrix);
                                     basemapGameObject.transform.localScale = c3D.transformations.axis_scale_factor;
 
-                                    GPSCoordinate gps = c3D.transformations.gps_world_reference_point;
                                     // Only the first content fixes the GPS to scene reference
                                     // point, so its transformations define placement for all later
                                     // models.
@@ -278,7 +276,6 @@ public partial class EnvironmentManager : MonoBehaviour, IGameManager
     private IEnumerator coroutine_basemapsInstantiation(int currentIndex)
     {
         DiveProfile selectedDiveProfile = Managers.projectManager.selectedDiveProfile;
-        int count = selectedDiveProfile.contents3D.Count;
 
         Debug.Log("coroutine_basemapsInstantiation Count: " + selectedDiveProfile.contents3D.Count);
 
@@ -346,7 +343,6 @@ public partial class EnvironmentManager : MonoBehaviour, IGameManager
                                             // of (1,1,1) and factor (2,2,0.5) gives (2,2,0.5).
                                             basemapGameObject.transform.localScale = Vector3.Scale(basemapGameObject.transform.localScale, c3D.transformations.axis_scale_factor);
 
-                                            GPSCoordinate gps = c3D.transformations.gps_world_reference_point;
                                             if (currentIndex == 0)
                                             {
                                                 // The model reference point is rotated with the same
@@ -525,8 +521,7 @@ public partial class EnvironmentManager : MonoBehaviour, IGameManager
     {
         IsARpast = !isARenabled;
 
-        string cType = IsARpast ? Content3DType.HYPOTHESIS : Content3DType.BATHYMETRY;
-        setActiveBasemapsPerType(cType);
+        setActiveBasemapsPerType(IsARpast ? Content3DType.HYPOTHESIS : Content3DType.BATHYMETRY);
     }
 
     /// <summary>
