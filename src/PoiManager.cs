@@ -88,7 +88,6 @@ public class PoiManager : MonoBehaviour, IGameManager
                 GameObject newPoi = (GameObject) Instantiate(Resources.Load("Prefabs/3D/POI-Pins/POIs/POI"));
                 newPoi.transform.name = poi.id.ToString();
                 newPoi.transform.parent = targetsPhotoParent.transform;
-                Vector3 oldPosition = Vector3.zero;
                 newPoi.transform.position = new Vector3(poi.x_model_coordinate, poi.y_model_coordinate + poiExtraHeight, poi.z_model_coordinate);
             }
 
@@ -96,7 +95,6 @@ public class PoiManager : MonoBehaviour, IGameManager
             {
                 GameObject newPoi = (GameObject)Instantiate(Resources.Load("Prefabs/3D/POI-Pins/POIs/SketchNotePOI"));
                 newPoi.transform.name = poi.sketch_note.id.ToString();
-                Vector3 oldPosition = Vector3.zero;
                 newPoi.transform.parent = targetsSketchNoteParent.transform;
                 newPoi.transform.position = new Vector3(poi.x_model_coordinate, poi.y_model_coordinate + poiExtraHeight, poi.z_model_coordinate);
             }
@@ -105,7 +103,6 @@ public class PoiManager : MonoBehaviour, IGameManager
             {
                 GameObject newPoi = (GameObject)Instantiate(Resources.Load("Prefabs/3D/POI-Pins/POIs/TextualNotePOI"));
                 newPoi.transform.name = poi.textual_note.id.ToString();
-                Vector3 oldPosition = Vector3.zero;
                 newPoi.transform.parent = targetsTextualNoteParent.transform;
                 newPoi.transform.position = new Vector3(poi.x_model_coordinate, poi.y_model_coordinate + poiExtraHeight, poi.z_model_coordinate);
             }
@@ -115,7 +112,6 @@ public class PoiManager : MonoBehaviour, IGameManager
                 GameObject newPoi = (GameObject)Instantiate(Resources.Load("Prefabs/3D/POI-Pins/POIs/POI"));
                 newPoi.transform.name = poi.id.ToString();
                 newPoi.transform.parent = targetsGenericParent.transform;
-                Vector3 oldPosition = Vector3.zero;
                 newPoi.transform.position = new Vector3(poi.x_model_coordinate, poi.y_model_coordinate + poiExtraHeight, poi.z_model_coordinate);
                 // Only the generic pin with order_poi 1 gets the first-POI marking.
                 if (poi.order_poi == 1)
@@ -216,7 +212,6 @@ public class PoiManager : MonoBehaviour, IGameManager
                 Managers.diveSessionManager.diveSession.sketchNotes.Add(sketchNote);
                 GameObject newPoi = (GameObject)Instantiate(Resources.Load("Prefabs/3D/POI-Pins/POIs/SketchNotePOI"));
                 newPoi.transform.name = "new_" + (Managers.diveSessionManager.diveSession.sketchNotes.Count - 1); //aggiungo "new_" per distinguermi dagli altri poi
-                Vector3 oldPosition = Vector3.zero;
                 newPoi.transform.parent = targetsSketchNoteParent.transform;
                 // New notes are pinned at the diver's current Unity position, raised by
                 // poiExtraHeight like the loaded pins.
@@ -265,7 +260,6 @@ public class PoiManager : MonoBehaviour, IGameManager
                 Managers.diveSessionManager.diveSession.textualNotes.Add(textualNote);
                 GameObject newPoi = (GameObject)Instantiate(Resources.Load("Prefabs/3D/POI-Pins/POIs/TextualNotePOI"));
                 newPoi.transform.name = "new_" + (Managers.diveSessionManager.diveSession.textualNotes.Count - 1); //aggiungo "new_" per distinguermi dagli altri poi
-                Vector3 oldPosition = Vector3.zero;
                 newPoi.transform.parent = targetsTextualNoteParent.transform;
                 newPoi.transform.position = new Vector3(unityPosition.x, unityPosition.y + poiExtraHeight, unityPosition.z);
                 EventManager.TriggerEvent(Event.NEW_POI_CREATED);

@@ -185,7 +185,7 @@ public class ReferencePointCalibrationController : MonoBehaviour
     private void moveCamera(Vector3 direction)
     {
         // The step is a tenth of the visible half-height, so moves shrink as the view zooms in.
-        float movingConstant = (float) calibrationCamera.orthographicSize / 10;
+        float movingConstant = calibrationCamera.orthographicSize / 10;
         calibrationCamera.transform.position += (direction * movingConstant);
         setPointSelectedOnMapText();    
     }

@@ -579,7 +579,7 @@ public class SonyCameraAPICall : MonoBehaviour
     }
 
     public void getContentDateList(Action<string> jsonResultList) {
-        string jsonReply = null;
+        string jsonRequest = null;
        
             JSONNode param = new JSONClass();
             param["sort"] = "ascending";
@@ -587,10 +587,10 @@ public class SonyCameraAPICall : MonoBehaviour
             // Lists by date on the first memory card, with dates sorted oldest first.
             param["uri"] = "storage:memoryCard1";
        
-        jsonReply = getContentList(param);
+        jsonRequest = getContentList(param);
        
 
-        StartCoroutine(CameraHttpClient.cameraHttpPost(actionCamera_url, serviceav_name, jsonReply, 1, jsonResult => {
+        StartCoroutine(CameraHttpClient.cameraHttpPost(actionCamera_url, serviceav_name, jsonRequest, 1, jsonResult => {
 
                 Debug.Log("===> " + jsonResult.ToString());
             // The day entries sit in the first element of result, as in the sample response below.
@@ -615,7 +615,7 @@ public class SonyCameraAPICall : MonoBehaviour
      */
 
     public void getcontentListOfDay(string uri) {
-        string reply = null;
+        string jsonRequest = null;
        
             // Asks for stills and both movie formats, so the list of that day includes every media
             // type.
@@ -629,11 +629,11 @@ public class SonyCameraAPICall : MonoBehaviour
             param["type"] = types;
             param["uri"] = uri;
         
-        reply = getContentList(param);
+        jsonRequest = getContentList(param);
 
-        StartCoroutine(CameraHttpClient.cameraHttpPost(actionCamera_url, serviceav_name, reply, 1, jsonResult => {
+        StartCoroutine(CameraHttpClient.cameraHttpPost(actionCamera_url, serviceav_name, jsonRequest, 1, jsonResult => {
             JSONArray result = jsonResult["result"][0].AsArray;
-            Debug.Log("Array di result thumbNails" + reply.ToString());
+            Debug.Log("Array di result thumbNails" + jsonRequest);
             List<Photothumbnails> itemList = new List<Photothumbnails>();
             for (int i = 0; i < result.Count; i++)
                 itemList.Add(new Photothumbnails(result[i]["content"]["thumbnailUrl"], result[i]["content"]["original"][0]["url"], result[i]["contentKind"], result[i]["uri"]));

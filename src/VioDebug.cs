@@ -1,5 +1,4 @@
 using UnityEngine;
-using GoogleARCore;
 
 /// <summary>
 /// Logs the tracking status and problem every frame.
@@ -15,8 +14,6 @@ public class VioDebug : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        SessionStatus status = Session.Status;
-        LostTrackingReason lostReason = Session.LostTrackingReason;
         string status_s = Managers.trackingManager.vioController.getTrackingStatusString();        
         string lostReason_s = Managers.trackingManager.vioController.getTrackingProblemString();
 

@@ -1149,8 +1149,8 @@ public class WebServiceManager : MonoBehaviour, IGameManager
             {
                 UnityEngine.Debug.Log("ESISTE ====> " + diveSession.log.file_name);
 
-                char cc = FileSystemHelper.getDirectorySeparator();
-                String path = diveSession.absolute_basepath + cc + "log";
+                char directorySeparator = FileSystemHelper.getDirectorySeparator();
+                String path = diveSession.absolute_basepath + directorySeparator + "log";
 
                 // create a json to build the data
                 // Function: readFileLines
@@ -1378,7 +1378,6 @@ public class WebServiceManager : MonoBehaviour, IGameManager
             // ok now let's commit suicide!!!!
             try
             {
-                char cc = FileSystemHelper.getDirectorySeparator();
                 IxvavoCacheHelper.deleteDiveSession(diveSession.keystring_name);
             }
             catch (Exception ex)
