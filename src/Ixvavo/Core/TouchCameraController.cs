@@ -39,13 +39,13 @@ namespace Ixvavo.Core
                 {
                     // Divides pixel deltas by 25 to get world units, so a 250-pixel drag moves the
                     // camera 10 units. The minus signs below make the view follow the fingers.
-                    float newX                      = panGesture.DeltaX / 25;
-                    float newY                      = panGesture.DeltaY / 25;
+                    float deltaX                    = panGesture.DeltaX / 25;
+                    float deltaY                    = panGesture.DeltaY / 25;
                     Vector3 cameraPos               = Managers.environmentManager.topCamera.transform.position;
-                    cameraPos.x                     = cameraPos.x - newX;
+                    cameraPos.x                     = cameraPos.x - deltaX;
                     // Screen Y maps onto world Z because the top camera looks down on the XZ
                     // plane.
-                    cameraPos.z                     = cameraPos.z - newY;
+                    cameraPos.z                     = cameraPos.z - deltaY;
 
                     Managers.environmentManager.topCamera.transform.position    = cameraPos;
                     // Marks the view as moved by hand, so other code can tell it apart from the

@@ -78,15 +78,15 @@ namespace Ixvavo.Core.Controllers
 			deleteAllRows();
 
             // Parents
-            GameObject timeGO = Instantiate(widgetPrefab, widgets.transform) as GameObject;
+            GameObject timeGO = Instantiate(widgetPrefab, widgets.transform);
             // The instantiation order is the sibling order, and so the on-screen order: time,
             // depth, temperature, signal, battery, latitude, longitude.
-            GameObject depthGO = Instantiate(widgetPrefab, widgets.transform) as GameObject;
-            GameObject tempGO = Instantiate(widgetPrefab, widgets.transform) as GameObject;
-            GameObject signalGO = Instantiate(widgetPrefab, widgets.transform) as GameObject;
-            GameObject batteryLevelGO = Instantiate(widgetPrefab, widgets.transform) as GameObject;
-            GameObject latitudeGO = Instantiate(widgetPrefab, widgets.transform) as GameObject;
-            GameObject longitudeGO = Instantiate(widgetPrefab, widgets.transform) as GameObject;
+            GameObject depthGO = Instantiate(widgetPrefab, widgets.transform);
+            GameObject tempGO = Instantiate(widgetPrefab, widgets.transform);
+            GameObject signalGO = Instantiate(widgetPrefab, widgets.transform);
+            GameObject batteryLevelGO = Instantiate(widgetPrefab, widgets.transform);
+            GameObject latitudeGO = Instantiate(widgetPrefab, widgets.transform);
+            GameObject longitudeGO = Instantiate(widgetPrefab, widgets.transform);
 
             // Images
             Image timeImage = timeGO.GetComponentsInChildren<Image>()[1];

@@ -72,7 +72,7 @@ namespace Ixvavo.Core.Controllers
                     ComputerBoard.Range tempRange = null;
                     computerBoard.getComputerBoardData().ranges.TryGetValue(rangeId, out tempRange);
 
-                    GameObject go = Instantiate(rangeRowPrefab, rangesFather) as GameObject;
+                    GameObject go = Instantiate(rangeRowPrefab, rangesFather);
                     Text[] texts = go.GetComponentsInChildren<Text>();
 
                     // The prefab must hold exactly three Text components: beacon id, distance and

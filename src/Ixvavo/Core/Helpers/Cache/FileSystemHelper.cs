@@ -433,8 +433,7 @@ namespace Ixvavo.Core.Helpers.Cache
                 string file_name = file_full_name.Substring(0, last_dot);
                 string file_extension = file_full_name.Substring(last_dot + 1);
 
-                string[] res = new string[2] { file_name, file_extension };
-                return res;
+                return new string[2] { file_name, file_extension };
 
             }
             catch (Exception ex)
@@ -462,8 +461,7 @@ namespace Ixvavo.Core.Helpers.Cache
                     // The key is the extension without its dot. Each list holds the bare file
                     // names that share that extension.
                     if (!res.ContainsKey(splitted_path[1])) res.Add(splitted_path[1], new List<string>());
-                    List<string> tmp = res[splitted_path[1]];
-                    tmp.Add(splitted_path[0]);
+                    res[splitted_path[1]].Add(splitted_path[0]);
 
 
 

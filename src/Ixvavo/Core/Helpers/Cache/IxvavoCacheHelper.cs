@@ -337,14 +337,14 @@ namespace Ixvavo.Core.Helpers.Cache
                 // Recreative folders are added before reconstruction ones, so that is the order in
                 // diveSession.photos. Within each type, the order is whatever
                 // getDirectoriesNameInFolder returns.
-                foreach (string tmp in folders_recreative)
+                foreach (string photoFolder in folders_recreative)
                 {
-                    string abspath = absolute_pathfolder_dataCache_diveSessions + sep + divesession_keystring + sep + "photos" + sep + "recreative" + sep + tmp;
+                    string abspath = absolute_pathfolder_dataCache_diveSessions + sep + divesession_keystring + sep + "photos" + sep + "recreative" + sep + photoFolder;
                     folders_nameByPhotoType.Add(abspath);
                 }
-                foreach (string tmp in folders_reconstruction)
+                foreach (string photoFolder in folders_reconstruction)
                 {
-                    string abspath = absolute_pathfolder_dataCache_diveSessions + sep + divesession_keystring + sep + "photos" + sep + "reconstruction" + sep + tmp;
+                    string abspath = absolute_pathfolder_dataCache_diveSessions + sep + divesession_keystring + sep + "photos" + sep + "reconstruction" + sep + photoFolder;
                     folders_nameByPhotoType.Add(abspath);
                 }
                 // now we have all folders_nameByType that cointains all abs pathfolders for all photos inside of the divesession directory
@@ -394,7 +394,7 @@ namespace Ixvavo.Core.Helpers.Cache
                 // now we load sketch notes
                 // check if the divesession supports sketch notes
                 List<string> folders_sketchnotes = FileSystemHelper.getDirectoriesNameInFolder(diveSession.absolute_basepath + sep + "sketch_notes");
-                foreach (string absphotopathfolder in folders_sketchnotes)
+                foreach (string sketchNoteFolder in folders_sketchnotes)
                 {
                     try
                     {
@@ -402,7 +402,7 @@ namespace Ixvavo.Core.Helpers.Cache
                         // The loop variable holds only the folder name as returned by
                         // getDirectoriesNameInFolder. The absolute path is rebuilt here from the
                         // session key.
-                        sketchNote.absolute_cache_resource_pathfolder = absolute_pathfolder_dataCache_diveSessions + sep + divesession_keystring + sep + "sketch_notes" + sep + absphotopathfolder;
+                        sketchNote.absolute_cache_resource_pathfolder = absolute_pathfolder_dataCache_diveSessions + sep + divesession_keystring + sep + "sketch_notes" + sep + sketchNoteFolder;
                         string image_filename = getTagValueInFile("[file_name]", sketchNote.absolute_cache_resource_pathfolder, "info", "txt");
                         string filextension = getTagValueInFile("[file_extension]", sketchNote.absolute_cache_resource_pathfolder, "info", "txt");
                         string sensors = getTagValueInFile("[sensors]", sketchNote.absolute_cache_resource_pathfolder, "info", "txt");
@@ -425,9 +425,9 @@ namespace Ixvavo.Core.Helpers.Cache
                     }
                     catch (Exception e)
                     {
-                        DebugLogHelper.printLog("IXVAVO", "UNABLE TO LOAD SKETCH IN PATH: " + absphotopathfolder + " WHAT: " + e, DebugLogHelper.LOG_TYPE.ERROR);
+                        DebugLogHelper.printLog("IXVAVO", "UNABLE TO LOAD SKETCH IN PATH: " + sketchNoteFolder + " WHAT: " + e, DebugLogHelper.LOG_TYPE.ERROR);
                         if (onError != null)
-                            onError("UNABLE TO LOAD SKETCH IN PATH: " + absphotopathfolder + " WHAT: " + e);
+                            onError("UNABLE TO LOAD SKETCH IN PATH: " + sketchNoteFolder + " WHAT: " + e);
                         // As with photos, a single bad sketch note discards the whole session.
                         return null;
                     }
@@ -435,14 +435,13 @@ namespace Ixvavo.Core.Helpers.Cache
                 //now we have dive.session
                 // now we have to load textual notes
                 List<string> folders_textualNotes = FileSystemHelper.getDirectoriesNameInFolder(diveSession.absolute_basepath + sep + "textual_notes");
-                foreach (string abspath in folders_textualNotes)
+                foreach (string textualNoteFolder in folders_textualNotes)
                 {
                     try
                     {
                         TextualNote textualNote = new TextualNote();
-                        // The loop variable holds only the folder name, despite being called
-                        // abspath. The full path is composed here.
-                        textualNote.absolute_cache_resource_pathfolder = absolute_pathfolder_dataCache_diveSessions + sep + divesession_keystring + sep + "textual_notes" + sep + abspath;
+                        // The loop variable holds only the folder name. The full path is composed here.
+                        textualNote.absolute_cache_resource_pathfolder = absolute_pathfolder_dataCache_diveSessions + sep + divesession_keystring + sep + "textual_notes" + sep + textualNoteFolder;
                         string comment = getTagValueInFile("[comment]", textualNote.absolute_cache_resource_pathfolder, "info", "txt");
                         string latitude = getTagValueInFile("[latitude]", textualNote.absolute_cache_resource_pathfolder, "info", "txt");
                         string longitude = getTagValueInFile("[longitude]", textualNote.absolute_cache_resource_pathfolder, "info", "txt");
@@ -459,9 +458,9 @@ namespace Ixvavo.Core.Helpers.Cache
                     }
                     catch (Exception e)
                     {
-                        DebugLogHelper.printLog("IXVAVO", "UNABLE TO LOAD TEXTUAL NOTE IN PATH: " + abspath + " WHAT: " + e, DebugLogHelper.LOG_TYPE.ERROR);
+                        DebugLogHelper.printLog("IXVAVO", "UNABLE TO LOAD TEXTUAL NOTE IN PATH: " + textualNoteFolder + " WHAT: " + e, DebugLogHelper.LOG_TYPE.ERROR);
                         if (onError != null)
-                            onError("UNABLE TO LOAD TEXTUAL NOTE IN PATH: " + abspath + " WHAT: " + e);
+                            onError("UNABLE TO LOAD TEXTUAL NOTE IN PATH: " + textualNoteFolder + " WHAT: " + e);
                         // A single bad textual note discards the whole session.
                         return null;
                     }
@@ -944,12 +943,11 @@ namespace Ixvavo.Core.Helpers.Cache
             try
             {
                 char sep = FileSystemHelper.getDirectorySeparator();
-                // The variable name says 3DModel, but the target is the transformations folder.
-                // loadDiveProfileFromCache reads transformations.json from there.
-                string path_folder_basemap_id_3DModel = absolute_pathfolder_dataCache_3DMaps + sep + idBasemap + sep + "transformations";
-                if (FileSystemHelper.saveFile(file_bytes, path_folder_basemap_id_3DModel, file_name, file_extensions) == false)
+                // loadDiveProfileFromCache reads transformations.json from this folder.
+                string path_folder_basemap_id_transformations = absolute_pathfolder_dataCache_3DMaps + sep + idBasemap + sep + "transformations";
+                if (FileSystemHelper.saveFile(file_bytes, path_folder_basemap_id_transformations, file_name, file_extensions) == false)
                 {
-                    DebugLogHelper.printLog("IXVAVO", "CANNOT SAVE CONTENT 3D TRANSFORMATIONS FILE INTO BASEMAP FOLDER in path: " + path_folder_basemap_id_3DModel, DebugLogHelper.LOG_TYPE.ERROR);
+                    DebugLogHelper.printLog("IXVAVO", "CANNOT SAVE CONTENT 3D TRANSFORMATIONS FILE INTO BASEMAP FOLDER in path: " + path_folder_basemap_id_transformations, DebugLogHelper.LOG_TYPE.ERROR);
                     return false;
                 }
                 return true;
@@ -1411,17 +1409,17 @@ namespace Ixvavo.Core.Helpers.Cache
             try
             {
                 char sep = FileSystemHelper.getDirectorySeparator();
-                string path_targetfHoto_id = absolute_pathfolder_dataCache_places + sep + idPlace + sep + "underwater_sites" + sep + idUwSite + sep + "dive_profiles" + sep
+                string path_folder_itineraryPoi_sketchNote = absolute_pathfolder_dataCache_places + sep + idPlace + sep + "underwater_sites" + sep + idUwSite + sep + "dive_profiles" + sep
                                                 + idDiveProfile + sep + "itinerary_pois" + sep + idItineraryPOI + sep
                                                 + "sketch_note";
-                if (FileSystemHelper.isDirectoryExist(path_targetfHoto_id) == false)
+                if (FileSystemHelper.isDirectoryExist(path_folder_itineraryPoi_sketchNote) == false)
                 {
-                    DebugLogHelper.printLog("IXVAVO", "Cannot save sketch note of itinerary poi, Directory note exist: " + path_targetfHoto_id, DebugLogHelper.LOG_TYPE.ERROR);
+                    DebugLogHelper.printLog("IXVAVO", "Cannot save sketch note of itinerary poi, Directory note exist: " + path_folder_itineraryPoi_sketchNote, DebugLogHelper.LOG_TYPE.ERROR);
                     return false;
                 }
-                if (FileSystemHelper.saveFile(file_bytes, path_targetfHoto_id, file_name, file_extension) == false)
+                if (FileSystemHelper.saveFile(file_bytes, path_folder_itineraryPoi_sketchNote, file_name, file_extension) == false)
                 {
-                    DebugLogHelper.printLog("IXVAVO", "Cannot save sketch note of itinerary poi in: " + path_targetfHoto_id, DebugLogHelper.LOG_TYPE.ERROR);
+                    DebugLogHelper.printLog("IXVAVO", "Cannot save sketch note of itinerary poi in: " + path_folder_itineraryPoi_sketchNote, DebugLogHelper.LOG_TYPE.ERROR);
                     return false;
                 }
                 DebugLogHelper.printLog("IXVAVO", "sketch note of itiinerary poi saved! ", DebugLogHelper.LOG_TYPE.DONE);

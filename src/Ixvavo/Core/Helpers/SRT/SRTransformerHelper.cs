@@ -80,8 +80,7 @@ namespace Ixvavo.Core.Helpers.SRT
 
         public static float toDegrees(float _radians, int precisionApproximation)
         {
-            float temp = _radians * Mathf.Rad2Deg;
-            return roundFloat(temp, precisionApproximation);
+            return roundFloat(_radians * Mathf.Rad2Deg, precisionApproximation);
         }
 
         public static Vector3 toDegrees(Vector3 _radians, int precisionApproximation)
