@@ -180,7 +180,7 @@ namespace Ixvavo.Core.Models
             udp_trackingMessageSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, udp_port);
 
-            EndPoint seaModemEndpoint = (EndPoint)endPoint;
+            EndPoint seaModemEndpoint = endPoint;
             try
             {
                 udp_trackingMessageSocket.Bind(seaModemEndpoint);

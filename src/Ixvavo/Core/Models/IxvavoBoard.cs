@@ -227,10 +227,10 @@ namespace Ixvavo.Core.Models
             {
                 try
                 {
-                    byte[] temp = Encoding.ASCII.GetBytes("ping");
+                    byte[] bytesToSend = Encoding.ASCII.GetBytes("ping");
                     // This sends "ping" once a second over UDP while connected. Errors are
                     // swallowed and the loop retries without the sleep.
-                    this.udp_trackingMessageSocket.Send(temp, temp.Length);
+                    this.udp_trackingMessageSocket.Send(bytesToSend, bytesToSend.Length);
                     System.Threading.Thread.Sleep(1000);
                 }
                 catch (Exception) { }

@@ -461,9 +461,9 @@ namespace Ixvavo.Core.Models
                     // in that order.
                     randomQuality = (ACOUSTIC_SIGNAL_QUALITY)random.Next(0, 5);
                 }
-                catch (Exception emr)
+                catch (Exception e)
                 {
-                    Debug.Log(emr);
+                    Debug.Log(e);
                 }
                 counter = 0;
             }
